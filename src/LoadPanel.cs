@@ -1,0 +1,17 @@
+using AlraTra.PZ.Core;
+
+/// <summary>
+/// 场景加载界面
+/// </summary>
+public class LoadPanel : PanelBase
+{
+
+
+    public LoadPanel() : base() { }
+
+    public override void Init(params object[] args)
+    {
+        base.Init(args);
+        layer = PanelLayer.Toast;
+    }
+}
