@@ -54,3 +54,13 @@ public class ImageTargetResourceDescribe
     public float resScaleY;
     public float resScaleZ;
 }
+//覆盖物资源类型
+public enum ImageTargetResourceType
+{
+    Video,
+    Audio,
+    Link,
+    Text,
+    Photo,
+    Model
+}

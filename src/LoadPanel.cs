@@ -1,5 +1,3 @@
-using AlraTra.PZ.Core;
-
 /// <summary>
 /// 场景加载界面
 /// </summary>

@@ -5,10 +5,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class LocalNoteList
-{
-    public List<BookNote> booklist;
-}
 public class BookNote
 {
     public string bookName;

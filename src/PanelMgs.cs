@@ -191,3 +191,16 @@ public class PanelMgs : MonoBehaviour
         }
     }
 }
+
+/// <summary>
+/// 面板层级，与 UICanvas 下的子物体同名
+/// </summary>
+public enum PanelLayer
+{
+    Bg,
+    Common,
+    PopUI,
+    Const,
+    Toast,
+    Forward
+}

@@ -258,3 +258,14 @@ public static class RalvelorNetwork   //网上资讯
         finally { }
     }
 }
+
+/// <summary>
+/// 网络请求类型
+/// </summary>
+public enum WebMgsType
+{
+    DownLoadComm,
+    UpLoadComm,
+    DownLoadNote,
+    UpLoadNote
+}

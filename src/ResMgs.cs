@@ -262,3 +262,12 @@ public class ResMgs : MonoBehaviour
         return true;
     }
 }
+
+/// <summary>
+/// 资源加载方式
+/// </summary>
+public enum RESMODE
+{
+    RES,
+    STREAMING
+}
