@@ -34,3 +34,21 @@ public static class World
         return path;
     }
 }
+
+/// <summary>Starts the app the way example/ does: options, scene builders, then "Loading".</summary>
+public static class App
+{
+    public static string Sample(string path) { return Path.Combine(AppContext.BaseDirectory, "sample", path); }
+
+    /// <summary>Starts with the sample book; returns the data folder once the book scene has its page targets.</summary>
+    public static string Start(params string[] options)
+    {
+        var dir = World.Fresh();
+        var args = new System.Collections.Generic.List<string> { "--book", Sample("sample.zip"), "--data", dir, "--avatar", "file://" + Sample("files/avatar.png") };
+        args.AddRange(options);
+        Program.Configure(args.ToArray());
+        Player.LoadScene("Loading");
+        Xunit.Assert.True(Player.RunUntil(() => GameObject.Find("1") != null && GameObject.Find("UICanvas/Common/scanningpanel") != null));
+        return dir;
+    }
+}
