@@ -52,3 +52,20 @@ public static class App
         return dir;
     }
 }
+
+/// <summary>The reader server replacement on a free loopback port, with the app pointed at it.</summary>
+public sealed class Served : IDisposable
+{
+    public readonly Microsoft.AspNetCore.Builder.WebApplication Server;
+    public readonly string Url;
+
+    public Served()
+    {
+        Server = ReaderServer.Server.Build(new[] { "--urls", "http://127.0.0.1:0", "--files", App.Sample("files") });
+        Server.StartAsync().Wait();
+        Url = System.Linq.Enumerable.First(Server.Urls);
+        Program.SetServer(Url);
+    }
+
+    public void Dispose() { Server.StopAsync().Wait(); }
+}
