@@ -69,3 +69,22 @@ public sealed class Served : IDisposable
 
     public void Dispose() { Server.StopAsync().Wait(); }
 }
+
+/// <summary>Collects what the app and the server write to standard output while it is open.</summary>
+public sealed class Captured : IDisposable
+{
+    readonly System.IO.TextWriter console = Console.Out;
+    readonly StringWriter text = new StringWriter();
+    readonly System.IO.TextWriter sync;
+    public Captured() { sync = System.IO.TextWriter.Synchronized(text); Console.SetOut(sync); }
+    // The synchronized writer locks on itself while it writes.
+    public string Text { get { lock (sync) return text.ToString(); } }
+    public int Count(string what)
+    {
+        var s = Text;
+        int n = 0;
+        for (int i = s.IndexOf(what); i >= 0; i = s.IndexOf(what, i + 1)) n++;
+        return n;
+    }
+    public void Dispose() { Console.SetOut(console); }
+}
