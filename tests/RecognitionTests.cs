@@ -17,14 +17,7 @@ public class RecognitionTests
     {
         return canvas.Find("MyScrollView/Viewport/Content").Cast<Transform>().Select(b => b.GetComponentInChildren<Text>() == null ? "(hidden)" : b.GetComponentInChildren<Text>().text).ToArray();
     }
-    static Transform Built(string page, int resources)
-    {
-        Player.Execute("see page-0" + page);
-        Assert.True(Player.RunUntil(() => GameObject.Find(page).transform.childCount > 0
-            && Util.ResourcePrefabDic.Count(p => p.Key.StartsWith(page + "_") && p.Value.status == 1) == resources));
-        Player.RunFrames(5);
-        return Overlay(page);
-    }
+    static Transform Built(string page, int resources) { return App.Built(page, resources); }
 
     [Fact]
     public void SeeingAPageBuildsItsOverlayAndCachesItsMedia()

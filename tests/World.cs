@@ -13,6 +13,7 @@ public static class World
     {
         Player.Reset();
         Player.Paced = false;
+        ObjectPool.GetInstance().ClearPool();
         var dir = Path.Combine(Path.GetTempPath(), "arbook-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Application.persistentDataPath = dir;
@@ -50,6 +51,16 @@ public static class App
         Player.LoadScene("Loading");
         Xunit.Assert.True(Player.RunUntil(() => GameObject.Find("1") != null && GameObject.Find("UICanvas/Common/scanningpanel") != null));
         return dir;
+    }
+
+    /// <summary>Sees the page and waits until its overlay has all its resources; returns the overlay.</summary>
+    public static Transform Built(string page, int resources)
+    {
+        Player.Execute("see page-0" + page);
+        Xunit.Assert.True(Player.RunUntil(() => GameObject.Find(page).transform.childCount > 0
+            && System.Linq.Enumerable.Count(Util.ResourcePrefabDic, p => p.Key.StartsWith(page + "_") && p.Value.status == 1) == resources));
+        Player.RunFrames(5);
+        return GameObject.Find(page).transform.GetChild(0);
     }
 }
 

@@ -90,6 +90,7 @@ namespace ReaderServer
                 var comment = take(r, new[] { "goodsCode", "loginname", "evaluteLevel", "evaluteContent", "evalutePageNo", "createtime" });
                 long time;
                 if (!long.TryParse((string)comment["createtime"], out time)) throw new ArgumentException("createtime");
+                comment.Remove("createtime");
                 comment["buyerLoginname"] = comment["loginname"];
                 comment["createTime"] = new Dictionary<string, long> { { "time", time } };
                 lock (comments) comments.Add(comment);

@@ -95,7 +95,7 @@ namespace UnityEngine
         internal static void LogException(Exception e)
         {
             while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-            lock (errors) errors.Add(e.GetType().Name + ": " + e.Message);
+            lock (errors) errors.Add(e.ToString());
             Debug.LogError(e.ToString());
         }
 
