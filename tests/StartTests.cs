@@ -54,15 +54,14 @@ public class StartTests
     [Fact]
     public void StartGoesOnWhenTheAvatarCannotBeFetched()
     {
-        var output = new StringWriter();
-        var console = System.Console.Out;
-        System.Console.SetOut(output);
-        Util.UserIconSp = null;
-        try { App.Start("--avatar", "file:///no/such/avatar.png"); }
-        finally { System.Console.SetOut(console); }
-        Assert.Contains("下载头像出错", output.ToString());
-        Assert.Null(Util.UserIconSp);
-        Assert.NotNull(GameObject.Find("UICanvas/Common/mainpanel"));
+        using (var log = new Captured())
+        {
+            Util.UserIconSp = null;
+            App.Start("--avatar", "file:///no/such/avatar.png");
+            Assert.True(Player.RunUntil(() => log.Text.Contains("下载头像出错")));
+            Assert.Null(Util.UserIconSp);
+            Assert.NotNull(GameObject.Find("UICanvas/Common/mainpanel"));
+        }
     }
 
     [Fact]

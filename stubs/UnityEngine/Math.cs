@@ -65,8 +65,9 @@ namespace UnityEngine
             get
             {
                 // Rotation matrix entries for the Y * X * Z order that Euler builds.
-                double m12 = 2 * (y * z - w * x);
-                double ex = Math.Asin(Math.Max(-1, Math.Min(1, -m12)));
+                double x = this.x, y = this.y, z = this.z, w = this.w;
+                double m12 = 2 * (y * z - w * x), m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z);
+                double ex = Math.Atan2(-m12, Math.Sqrt(m10 * m10 + m11 * m11));
                 double ey, ez;
                 if (Math.Abs(m12) < 0.9999)
                 {

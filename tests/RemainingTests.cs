@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using com.founder.dps.utils;
+using UnityEngine;
+using UnityEngine.UI;
+using Vuforia;
+using Xunit;
+
+public class RemainingTests
+{
+    const string Board = "UICanvas/Common/drawingboardpanel/";
+
+    static void Stroke(params Vector2[] path)
+    {
+        foreach (var p in path) { Input.SetTouches(p); Player.Frame(); }
+        Input.SetTouches();
+        Player.Frame();
+    }
+
+    [Fact]
+    public void TheDrawingBoardDrawsClearsSavesAndCancels()
+    {
+        App.Start();
+        Player.Execute("click UICanvas/Common/mainpanel/Bottom/DrawingBtn");
+        Player.RunFrames(3);
+        Assert.NotNull(Util.ShareTexture);
+        Assert.Same(Util.ShareTexture, GameObject.Find(Board + "DrawImage/ScreenshotsImage").GetComponent<RawImage>().texture);
+        var drawing = (RenderTexture)GameObject.Find(Board + "DrawImage/RawImageBackGround").GetComponent<RawImage>().texture;
+        Assert.False(TrackerManager.Instance.GetTracker<ObjectTracker>().IsActive);
+
+        Player.Execute("click " + Board + "Top/red");
+        Assert.NotNull(GameObject.Find(Board + "Top/red/paintboder(Clone)"));
+        Player.Execute("press " + Board + "DrawImage/RawImageBackGround");
+        Stroke(new Vector2(100, 100), new Vector2(200, 150));
+        Assert.Equal(Color.red.ToString(), drawing.GetPixel(150, 125).ToString());
+        Assert.Equal(0, drawing.GetPixel(500, 500).a);
+
+        Player.Execute("click " + Board + "Top/ClearButton");
+        Assert.Equal(0, drawing.GetPixel(150, 125).a);
+        Player.Execute("click " + Board + "Top/white");
+        Assert.NotNull(GameObject.Find(Board + "Top/white/paintboder(Clone)"));
+        Stroke(new Vector2(600, 900));
+        Assert.Equal(Color.white.ToString(), drawing.GetPixel(600, 900).ToString());
+
+        Player.Execute("click " + Board + "Top/SaveButton");
+        Player.RunFrames(3);
+        var shot = StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(ARUtil.lastShared), StbImageSharp.ColorComponents.RedGreenBlue);
+        int at = ((Screen.height - 1 - 900) * Screen.width + 600) * 3;
+        Assert.True(shot.Data[at] > 200 && shot.Data[at + 1] > 200 && shot.Data[at + 2] > 200);
+
+        Player.Execute("click " + Board + "Top/CancelButton");
+        Player.Frame();
+        Assert.Null(GameObject.Find("UICanvas/Common/drawingboardpanel"));
+        Assert.NotNull(GameObject.Find("UICanvas/Common/scanningpanel"));
+        Assert.True(TrackerManager.Instance.GetTracker<ObjectTracker>().IsActive);
+        Assert.Empty(Player.Errors);
+    }
+
+    static void StartModelScene(string server)
+    {
+        var dir = World.Fresh();
+        Program.Configure(new[] { "--scene", "model", "--server", server, "--data", dir });
+        Player.LoadScene("Loading");
+    }
+
+    [Fact]
+    public void TheModelSceneShowsItsModelsOnTheirTargets()
+    {
+        using (var server = new Served())
+        {
+            StartModelScene(server.Url);
+            Assert.True(Player.RunUntil(() => GameObject.Find("zhu-02") != null));
+            Player.Frame();
+            var target = GameObject.Find("zhu-01").transform;
+            var model = target.GetChild(0);
+            var close = GameObject.Find("Canvas/close");
+            Assert.False(model.gameObject.activeSelf);
+
+            Player.Execute("see zhu-01");
+            Assert.True(model.gameObject.activeSelf);
+            Assert.Equal(Vector3.one * 2.5f, model.localScale);
+            Assert.Equal(90, model.localEulerAngles.x, 2);
+            Assert.False(close.activeSelf);
+            Assert.Null(GameObject.FindGameObjectWithTag("Scanning"));
+
+            Player.Execute("lose zhu-01");
+            Assert.Same(GameObject.Find("modelparent").transform, model.parent);
+            Assert.True(close.activeSelf);
+
+            Player.Execute("click Canvas/close");
+            Assert.True(GameObject.Find("Canvas").transform.Find("ScanningPanel").gameObject.activeSelf);
+            Assert.False(close.activeSelf);
+            Assert.Same(target, model.parent);
+            Assert.False(model.gameObject.activeSelf);
+
+            Player.Execute("click ModelScanManager/Image/ReturnButton");
+            Player.Frame();
+            Assert.True(Player.Stopped);
+            Assert.Equal("Loading", Player.ActiveScene);
+        }
+    }
+
+    [Fact]
+    public void AFailedModelDownloadLogsItsError()
+    {
+        string url;
+        using (var server = new Served()) url = server.Url;
+        using (var log = new Captured())
+        {
+            StartModelScene(url);
+            Assert.True(Player.RunUntil(() => log.Text.Contains("Connection refused")));
+            Player.RunFrames(3);
+            Assert.Null(GameObject.Find("zhu-01"));
+        }
+    }
+
+    [Fact]
+    public void TheFullScreenPhotoPinchesWithinItsBoundsAndStaysInItsParent()
+    {
+        using (var server = new Served())
+        {
+            App.Start("--server", server.Url);
+            App.Built("3", 1);
+            Player.Execute("lose page-03");
+            Player.RunFrames(2);
+            Player.Execute("click Main Camera/New Game Object/0/ResCanvas(Clone)/Photo/PhotoImage");
+            Player.Frame();
+            var photo = GameObject.Find("UICanvas/Toast/fullscreenpanel/Photo/Photo").transform;
+            Func<float, float> pinch = x => { Input.SetTouches(new Vector2(100, 100), new Vector2(x, 100)); Player.Frame(); return photo.localScale.x; };
+
+            pinch(300);
+            Assert.Equal(1, pinch(330));
+            Player.Execute("press UICanvas/Toast/fullscreenpanel/Photo/Photo");
+            pinch(300);
+            Assert.Equal(1.3f, pinch(330), 3);
+            Assert.Equal(1.3f, pinch(400), 3);
+            photo.localPosition = new Vector3(200, -300, 0);
+            Assert.Equal(1.1f, pinch(380), 3);
+            // 1024x768 at 1.1 in a 1024x768 parent: it may move 51.2 and 38.4 from the centre.
+            Assert.Equal(51.2f, photo.localPosition.x, 2);
+            Assert.Equal(-38.4f, photo.localPosition.y, 2);
+            Player.Execute("release UICanvas/Toast/fullscreenpanel/Photo/Photo");
+            Assert.Equal(1.1f, pinch(450), 3);
+        }
+    }
+
+    [Fact]
+    public void TheScanLineMovesDownAndStartsAgainAndAutoRotateTurns()
+    {
+        App.Start();
+        var line = GameObject.Find("UICanvas/Common/scanningpanel/ScanLine").transform;
+        var ys = new List<float>();
+        for (int i = 0; i < 60; i++) { Player.Frame(); ys.Add(line.localPosition.y); }
+        var steps = ys.Zip(ys.Skip(1), (a, b) => b - a).ToList();
+        Assert.True(steps.Count(s => s == -8) >= 55);
+        Assert.Contains(steps, s => s > 300);
+        Assert.InRange(ys.Min(), -187, -180);
+        Assert.InRange(ys.Max(), 190, 197);
+
+        var spinner = new GameObject("spinner").AddComponent<RenderHeads.Media.AVProVideo.Demos.AutoRotate>();
+        Player.RunFrames(10);
+        Assert.NotEqual(Vector3.zero, spinner.transform.localEulerAngles);
+    }
+
+    [Fact]
+    public void ShareBoxShowsTheScreenshotAndClosesWithItsButton()
+    {
+        App.Start();
+        Util.ShareTexture = new Texture2D(8, 8);
+        PanelMgs.Instance.OpenPanel<ShareBox>();
+        Assert.Same(Util.ShareTexture, GameObject.Find("UICanvas/PopUI/sharebox/ShareImage").GetComponent<RawImage>().texture);
+        Player.Execute("click UICanvas/PopUI/sharebox/CloseButton");
+        Player.Frame();
+        Assert.Null(GameObject.Find("UICanvas/PopUI/sharebox"));
+    }
+
+    [Fact]
+    public void BgPanelTheCanvasScalerAndTheCameraSwitches()
+    {
+        App.Start();
+        PanelMgs.Instance.OpenPanel<BgPanel>();
+        Assert.NotNull(GameObject.Find("UICanvas/Bg/bgpanel/Button"));
+        Player.Execute("click UICanvas/Bg/bgpanel/Button");
+
+        PanelMgs.Instance.SetResolution(1080, 1920);
+        PanelMgs.Instance.SetMatchOnWidthOrHeight(1);
+        var scaler = GameObject.Find("UICanvas").GetComponent<CanvasScaler>();
+        Assert.Equal(new Vector2(1080, 1920), scaler.referenceResolution);
+        Assert.Equal(1, scaler.matchWidthOrHeight);
+
+        Assert.True(CameraDevice.Instance.IsActive());
+        ImageTargetManager.GetTargetInstance().StopARCamera();
+        Assert.False(CameraDevice.Instance.IsActive());
+        ImageTargetManager.GetTargetInstance().StartARCamera();
+        Assert.True(CameraDevice.Instance.IsActive());
+        Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
+    public void LocalStoresAndHelpersKeepTheirRules()
+    {
+        var dir = World.Fresh();
+        var res = new GameObject("Root").AddComponent<ResMgs>();
+        File.WriteAllText(Path.Combine(dir, "a.png"), "abc");
+        res.WriteCachedJson(Util.SerializeObject(new LocalJsonList { localJsonList = new List<ResourceInfo> {
+            new ResourceInfo { type = ImageTargetResourceType.Photo, md5 = "1", cache_path = Path.Combine(dir, "a.png") },
+            new ResourceInfo { type = ImageTargetResourceType.Audio, md5 = "2", cache_path = Path.Combine(dir, "gone.wav") } } }));
+        Assert.Equal(new[] { "1" }, res.GetLocalCatchRes().Select(i => i.md5).ToArray());
+
+        res.WriteNoteJson(Util.SerializeObject(new LocalNoteList { booklist = new List<BookNote> { new BookNote {
+            bookName = "样书", page = new List<int> { 3 },
+            content = new List<PageContentList> { new PageContentList { contentList = new List<PageContent> { new PageContent { time = 5, noteContent = "笔记" } } } } } } }));
+        var book = res.GetNote().Single();
+        Assert.Equal("样书", book.bookName);
+        Assert.Equal("笔记", book.content[0].contentList[0].noteContent);
+
+        // MD5 bytes are written without zero padding: 0x01 becomes "1".
+        Assert.Equal("90150983cd24fb0d6963f7d28e17f72", Util.GetFileMD5(Path.Combine(dir, "a.png")));
+        Assert.Equal(string.Empty, Util.GetFileMD5(Path.Combine(dir, "none.png")));
+        var now = new DateTime(2026, 12, 18, 9, 30, 15, 250);
+        Assert.Equal(now, Util.ConvertLongToDateTime(Util.ConvertDataTimeToLong(now)));
+        Assert.Equal("%41%42", Util.UrlEnCode("AB", "utf-8"));
+        Assert.Null(Util.UrlEnCode("", "utf-8"));
+        Assert.Equal("好 书", Util.UrlDeCode("%E5%A5%BD%20%E4%B9%A6", "utf-8"));
+
+        Log.Init();
+        Log.Debug("one");
+        Log.Warning("two");
+        Log.Error("three");
+        var lines = File.ReadAllLines(Path.Combine(dir, "Log", SystemInfo.deviceUniqueIdentifier + ".txt"));
+        Assert.Equal(new[] { "Debug:", "Warning:", "Error:" }, lines.Select(l => l.Substring(0, l.IndexOf(':') + 1)).ToArray());
+        Assert.EndsWith(" three", lines[2]);
+    }
+}
