@@ -147,6 +147,24 @@ public class RemainingTests
     }
 
     [Fact]
+    public void APageModelTurnsWithOneFingerAndScalesWithTwo()
+    {
+        using (var server = new Served())
+        {
+            App.Start("--server", server.Url);
+            var model = App.Built("6", 1).Find("0/model").GetChild(0).GetChild(0);
+            Func<Vector2[], Transform> touch = points => { Input.SetTouches(points); Player.Frame(); return model; };
+
+            touch(new[] { new Vector2(500, 500) });
+            Assert.Equal(330, touch(new[] { new Vector2(560, 520) }).localEulerAngles.y, 2);
+            Assert.Equal(0, model.localEulerAngles.x, 2);
+            touch(new[] { new Vector2(100, 100), new Vector2(300, 100) });
+            Assert.Equal(0.15f + 0.5f, touch(new[] { new Vector2(100, 100), new Vector2(350, 100) }).localScale.x, 3);
+            Assert.Equal(0.65f, touch(new[] { new Vector2(100, 100), new Vector2(100, 100) }).localScale.x, 3);
+        }
+    }
+
+    [Fact]
     public void TheScanLineMovesDownAndStartsAgainAndAutoRotateTurns()
     {
         App.Start();
