@@ -142,7 +142,7 @@ public class CommentPanel : PanelBase
         AllButton.onClick.AddListener(OnAllButtonClick);
         PublishButton.onClick.AddListener(OnPublishButtonClick);
 
-
+        Util.OnWebFormAction += WebCommentAction;
         if (SpriteManager.instance != null)
         {
             if (Util.CurrentPageNum > 0 && WebInterface.CommentJson != null && WebInterface.CommentJson.status == 1 && WebInterface.CommentJson.data.currentPageEvalute != null && WebInterface.CommentJson.data.currentPageEvalute.Count > 0)
@@ -161,9 +161,6 @@ public class CommentPanel : PanelBase
             }
         }
         
-
-
-        Util.OnWebFormAction += WebCommentAction;
 
     }
 

@@ -144,6 +144,7 @@ public class NotePanel : PanelBase
         CurrentButton.onClick.AddListener(OnCurrentButtonClick);
         PublishButton.onClick.AddListener(OnPublishButtonClick);
         ReturnButton.onClick.AddListener(OnReturnButtonClick);
+        Util.OnWebFormAction += WebNoteAction;
         if (isAllPage && SpriteManager.instance!=null)
         {
              if (Util.CurrentPageNum > 0 && WebInterface.NoteJson != null && WebInterface.NoteJson.status == 1 && WebInterface.NoteJson.data.Count > 0)
@@ -164,8 +165,6 @@ public class NotePanel : PanelBase
                  isAllPage = true;
              }
         }
-
-        Util.OnWebFormAction += WebNoteAction;
     }
     public override void OnShowed()
     {

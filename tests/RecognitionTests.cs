@@ -17,7 +17,7 @@ public class RecognitionTests
     {
         return canvas.Find("MyScrollView/Viewport/Content").Cast<Transform>().Select(b => b.GetComponentInChildren<Text>() == null ? "(hidden)" : b.GetComponentInChildren<Text>().text).ToArray();
     }
-    static Transform Built(string page, int resources) { return App.Built(page, resources); }
+    static Transform Built(string page, int resources, bool see = true) { return App.Built(page, resources, see); }
 
     [Fact]
     public void SeeingAPageBuildsItsOverlayAndCachesItsMedia()
@@ -33,7 +33,7 @@ public class RecognitionTests
             Assert.NotNull(GameObject.Find("UICanvas/Toast/loadpanel"));
             Assert.Null(GameObject.Find("UICanvas/Common/scanningpanel"));
 
-            var overlay = Built("7", 4);
+            var overlay = Built("7", 4, false);
             Assert.Equal(2, overlay.childCount);
             Assert.Equal(0.1f, overlay.Find("1").localPosition.x, 3);
             Assert.Equal(new Vector2(300, 200), ((RectTransform)Canvas(overlay).transform).sizeDelta);

@@ -54,9 +54,9 @@ public static class App
     }
 
     /// <summary>Sees the page and waits until its overlay has all its resources; returns the overlay.</summary>
-    public static Transform Built(string page, int resources)
+    public static Transform Built(string page, int resources, bool see = true)
     {
-        Player.Execute("see page-0" + page);
+        if (see) Player.Execute("see page-0" + page);
         Xunit.Assert.True(Player.RunUntil(() => GameObject.Find(page).transform.childCount > 0
             && System.Linq.Enumerable.Count(Util.ResourcePrefabDic, p => p.Key.StartsWith(page + "_") && p.Value.status == 1) == resources));
         Player.RunFrames(5);
