@@ -17,7 +17,6 @@ public class RecognitionTests
     {
         return canvas.Find("MyScrollView/Viewport/Content").Cast<Transform>().Select(b => b.GetComponentInChildren<Text>() == null ? "(hidden)" : b.GetComponentInChildren<Text>().text).ToArray();
     }
-    static Transform Built(string page, int resources, bool see = true) { return App.Built(page, resources, see); }
 
     [Fact]
     public void SeeingAPageBuildsItsOverlayAndCachesItsMedia()
@@ -33,7 +32,7 @@ public class RecognitionTests
             Assert.NotNull(GameObject.Find("UICanvas/Toast/loadpanel"));
             Assert.Null(GameObject.Find("UICanvas/Common/scanningpanel"));
 
-            var overlay = Built("7", 4, false);
+            var overlay = App.Built("7", 4, false);
             Assert.Equal(2, overlay.childCount);
             Assert.Equal(0.1f, overlay.Find("1").localPosition.x, 3);
             Assert.Equal(new Vector2(300, 200), ((RectTransform)Canvas(overlay).transform).sizeDelta);
@@ -51,7 +50,7 @@ public class RecognitionTests
             Assert.True(Player.RunUntil(() => log.Count("saveArDownloadRecord.do") == 4));
 
             // The video is handed back as its URL at once, then cached with the index written.
-            var video = Built("5", 1);
+            var video = App.Built("5", 1);
             Assert.StartsWith(server.Url + "/ftp/", Util.ResourcePrefabDic["5_0_0"].text);
             Assert.True(Player.RunUntil(() => File.Exists(Path.Combine(cache, "clip.mp4")) && File.Exists(Path.Combine(dir, "localcache.json"))));
             Assert.Contains("clip.mp4", File.ReadAllText(Path.Combine(dir, "localcache.json")));
@@ -66,7 +65,7 @@ public class RecognitionTests
         using (var server = new Served())
         {
             App.Start("--server", server.Url);
-            var canvas = Canvas(Built("7", 4));
+            var canvas = Canvas(App.Built("7", 4));
             var buttons = canvas.Find("MyScrollView/Viewport/Content");
             Click(buttons.Find("7_0_1"));
             Assert.Equal(64, Get<Image>(canvas, "Photo/PhotoImage").sprite.texture.width);
@@ -76,7 +75,7 @@ public class RecognitionTests
             Click(canvas.Find("Link"));
             Assert.Contains("OpenURL: https://www.example.com/book/page-7", log.Text);
 
-            var audio = Canvas(Built("4", 1));
+            var audio = Canvas(App.Built("4", 1));
             Assert.Equal("00:02", Get<Text>(audio, "Audio/Progress/LengTimeText").text);
             Click(audio.Find("Audio/Audio"));
             Player.RunSeconds(1.1f);
@@ -86,7 +85,7 @@ public class RecognitionTests
             Assert.False(Get<AudioSource>(audio, "Audio/Audio").isPlaying);
             Assert.Equal("audioPlaySp", Get<Image>(audio, "Audio/Audio").sprite.name);
 
-            var video = Canvas(Built("5", 1));
+            var video = Canvas(App.Built("5", 1));
             Assert.True(Player.RunUntil(() => video.Find("Video/VideoButton").gameObject.activeSelf));
             Assert.False(video.Find("Video/Load").gameObject.activeSelf);
             var player = Get<MediaPlayer>(video, "Video/VideoPlayer");
@@ -96,7 +95,7 @@ public class RecognitionTests
             Click(video.Find("Video/VideoButton"));
             Assert.False(player.Control.IsPlaying());
 
-            var model = Built("6", 1).Find("0/model");
+            var model = App.Built("6", 1).Find("0/model");
             var tree = model.GetChild(0).GetChild(0);
             Assert.Equal("tree(Clone)", tree.name);
             Assert.NotNull(tree.GetComponent<ModelTouchMe>());
@@ -115,8 +114,8 @@ public class RecognitionTests
         using (var server = new Served())
         {
             var dir = App.Start("--server", server.Url);
-            Built("4", 1);
-            Built("5", 1);
+            App.Built("4", 1);
+            App.Built("5", 1);
             Assert.True(Player.RunUntil(() => File.Exists(Path.Combine(dir, "cache", "clip.mp4"))));
             Player.Execute("click UICanvas/Common/mainpanel/Top/ReturnBtn");
             Player.Frame();
@@ -127,8 +126,8 @@ public class RecognitionTests
             int downloads = log.Count("GET /ftp/");
             Player.LoadScene("Loading");
             Assert.True(Player.RunUntil(() => GameObject.Find("4") != null));
-            Built("4", 1);
-            Built("5", 1);
+            App.Built("4", 1);
+            App.Built("5", 1);
             Assert.StartsWith("file://", Util.ResourcePrefabDic["4_0_0"].resWWW.url);
             Assert.StartsWith("file://", Util.ResourcePrefabDic["5_0_0"].text);
             Assert.Equal(downloads, log.Count("GET /ftp/"));
@@ -159,7 +158,7 @@ public class RecognitionTests
         using (var server = new Served())
         {
             App.Start("--server", server.Url);
-            var overlay = Built("7", 4);
+            var overlay = App.Built("7", 4);
             Player.Execute("lose page-07");
             Player.RunFrames(2);
             Assert.True(Player.RunUntil(() => log.Count("saveArReadRecord.do") == 4));
@@ -200,7 +199,7 @@ public class RecognitionTests
         using (var server = new Served())
         {
             App.Start("--server", server.Url);
-            var video = Canvas(Built("5", 1));
+            var video = Canvas(App.Built("5", 1));
             Player.Execute("lose page-05");
             Player.RunFrames(2);
             Click(video.Find("Video/VideoButton"));

@@ -189,7 +189,6 @@ namespace UnityEngine
             if (!co.done) coroutines.Add(co);
             return co;
         }
-        internal static void StopCoroutines(MonoBehaviour owner) { foreach (var co in coroutines.Where(c => c.owner == (object)owner)) co.done = true; }
         static void RunCoroutines(bool eof)
         {
             foreach (var co in coroutines.ToList())

@@ -96,8 +96,7 @@ namespace UnityEngine
     public class Material : Object
     {
         internal Color color = Color.white;
-        internal Texture mainTexture;
-        public void SetTexture(string property, Texture t) { if (property == "_MainTex") mainTexture = t; }
+        public void SetTexture(string property, Texture t) { }
         public void SetColor(string property, Color c) { if (property == "_Color") color = c; }
         public bool SetPass(int pass) { GL.material = this; return true; }
     }
@@ -186,7 +185,6 @@ namespace UnityEngine
         public bool isPlaying { get { return playing; } }
         public void Play() { if (clip != null) { if (time >= clip.length) time = 0; playing = true; } }
         public void Pause() { playing = false; }
-        public void Stop() { playing = false; time = 0; }
         void Update()
         {
             if (!playing || clip == null) return;

@@ -14,7 +14,7 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float deltaTime { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
         public static float time { get { return (float)now; } }
-        public static double timeAsDouble { get { return now; } }
+        internal static double timeAsDouble { get { return now; } }
         internal static void Advance() { frameCount++; now += deltaTime; }
         internal static void Reset() { now = 0; frameCount = 0; }
     }
@@ -41,7 +41,6 @@ namespace UnityEngine
     {
         public Vector2 position;
         public TouchPhase phase;
-        public int fingerId;
     }
     public enum KeyCode { None, Escape, Return, Space, Backspace }
 
@@ -61,7 +60,6 @@ namespace UnityEngine
             var old = touches;
             touches = points.Select((p, i) => new Touch
             {
-                fingerId = i,
                 position = p,
                 phase = i >= old.Length ? TouchPhase.Began : (Vector2.Distance(old[i].position, p) > 0 ? TouchPhase.Moved : TouchPhase.Stationary)
             }).ToArray();

@@ -19,22 +19,18 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (var c in calls.ToList()) c(); }
     }
     public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
         public void Invoke(T0 a) { foreach (var c in calls.ToList()) c(a); }
     }
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         readonly List<UnityAction<T0, T1, T2>> calls = new List<UnityAction<T0, T1, T2>>();
         public void AddListener(UnityAction<T0, T1, T2> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { calls.Remove(call); }
         public void Invoke(T0 a, T1 b, T2 c) { foreach (var x in calls.ToList()) x(a, b, c); }
     }
 }

@@ -33,15 +33,13 @@ namespace Vuforia
         internal DataSet dataSet;
         public string TrackableName { get; internal set; }
         public Trackable Trackable { get; internal set; }
-        public Status CurrentStatus { get; internal set; }
+        internal Status CurrentStatus { get; set; }
         public void RegisterTrackableEventHandler(ITrackableEventHandler handler) { if (!handlers.Contains(handler)) handlers.Add(handler); }
-        public bool UnregisterTrackableEventHandler(ITrackableEventHandler handler) { return handlers.Remove(handler); }
     }
 
     public class ImageTargetBehaviour : TrackableBehaviour
     {
-        public float Width { get; private set; }
-        public bool SetWidth(float width) { Width = width; return true; }
+        public bool SetWidth(float width) { return true; }
     }
 
     public class DataSet
