@@ -77,7 +77,8 @@ public static class Program
 
     public static void BuildBook()
     {
-        MainCamera();
+        // The AR camera's own child; a lost page's overlay comes after it (GetChild(1)).
+        Child(MainCamera(), "BackgroundPlane");
         var canvas = new GameObject("UICanvas");
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasScaler>();

@@ -173,10 +173,12 @@ public class RecognitionTests
             var full = GameObject.Find("UICanvas/Toast/fullscreenpanel").transform;
             Assert.Equal(new Vector2(1024, 768), ((RectTransform)full.Find("Photo/Photo")).sizeDelta);
             Assert.Null(GameObject.Find("UICanvas/Forward"));
+            Assert.False(overlay.gameObject.activeSelf);
             Player.Execute("click UICanvas/Toast/fullscreenpanel/ReturnButton");
             Player.Frame();
             Assert.Null(GameObject.Find("UICanvas/Toast/fullscreenpanel"));
             Assert.NotNull(GameObject.Find("UICanvas/Forward"));
+            Assert.True(overlay.gameObject.activeSelf);
 
             // QuitButton puts the overlay back on its page, hidden, and tracking starts again.
             Player.Execute("click UICanvas/Forward/imagetargetcontrolpanel/QuitButton");
@@ -190,6 +192,18 @@ public class RecognitionTests
             Assert.Same(overlay, Overlay("7"));
             Assert.True(overlay.GetChild(0).gameObject.activeSelf && overlay.GetChild(1).gameObject.activeSelf);
             Assert.Equal(4, Util.ResourcePrefabDic.Count);
+
+            // Notes and their ReturnButton put a lost page's overlay back on its page too.
+            Player.Execute("lose page-07");
+            Assert.True(Player.RunUntil(() => overlay.parent == Camera.main.transform));
+            Player.Execute("click UICanvas/Common/mainpanel/Bottom/NotesBtn");
+            Assert.True(Player.RunUntil(() => GameObject.Find("UICanvas/Common/notepanel") != null));
+            Player.Execute("click UICanvas/Common/notepanel/Top/ReturnButton");
+            Player.Frame();
+            Assert.Same(GameObject.Find("7").transform, overlay.parent);
+            Player.Execute("see page-07");
+            Player.Frame();
+            Assert.True(overlay.GetChild(0).gameObject.activeSelf);
         }
     }
 

@@ -40,14 +40,14 @@ public class StartTests
         Assert.Equal(new[] { "1", "2", "3", "4", "5", "+" }, Texts("UICanvas/Common/mainpanel/Top/PageList"));
         var more = GameObject.Find("UICanvas/Common/mainpanel/Top").transform.Find("MorePage").gameObject;
         Assert.False(more.activeSelf);
-        var plus = GameObject.Find("UICanvas/Common/mainpanel/Top/PageList").transform.GetChild(5);
-        plus.GetComponent<Button>().onClick.Invoke();
+        const string plus = "click UICanvas/Common/mainpanel/Top/PageList/PageItem(Clone)[6]";
+        Player.Execute(plus);
         Assert.True(more.activeSelf);
         Assert.Equal(new[] { "6", "7", "8" }, Texts("UICanvas/Common/mainpanel/Top/MorePage"));
-        Assert.Equal("-", plus.GetChild(0).GetComponent<Text>().text);
-        plus.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("-", Texts("UICanvas/Common/mainpanel/Top/PageList")[5]);
+        Player.Execute(plus);
         Assert.False(more.activeSelf);
-        Assert.Equal("+", plus.GetChild(0).GetComponent<Text>().text);
+        Assert.Equal("+", Texts("UICanvas/Common/mainpanel/Top/PageList")[5]);
         Assert.Empty(Player.Errors);
     }
 

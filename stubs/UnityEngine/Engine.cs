@@ -123,7 +123,13 @@ namespace UnityEngine
                 {
                     Transform t = root.transform;
                     for (int i = 1; i < parts.Length && t != null; i++)
-                        t = t.children.FirstOrDefault(c => c.gameObject.name == parts[i] && c.gameObject.activeSelf && !c.destroyed);
+                    {
+                        // the player's commands may end a segment in [N]: the Nth (from 1) active child of that name
+                        var m = System.Text.RegularExpressions.Regex.Match(parts[i], @"^(.*)\[(\d+)\]$");
+                        string name = m.Success ? m.Groups[1].Value : parts[i];
+                        t = t.children.Where(c => c.gameObject.name == name && c.gameObject.activeSelf && !c.destroyed)
+                            .Skip(m.Success ? int.Parse(m.Groups[2].Value) - 1 : 0).FirstOrDefault();
+                    }
                     if (t != null) return t.gameObject;
                 }
                 return null;
