@@ -44,9 +44,9 @@ public class ModelCloseUI : MonoBehaviour {
                 {
                     break;
                 }
-                if (item.Equals(ModelParent.GetChild(0).name))
+                if (ModelParent.Find(item) != null)
                 {
-                    var model = ModelParent.GetChild(0).gameObject;
+                    var model = ModelParent.Find(item).gameObject;
 
                     model.transform.gameObject.SetActive(false);
                     model.transform.SetParent(manager.modelDic[item]);

@@ -114,11 +114,13 @@ public class RecognitionTests
         using (var server = new Served())
         {
             var dir = App.Start("--server", server.Url);
-            App.Built("4", 1);
             App.Built("5", 1);
             Assert.True(Player.RunUntil(() => File.Exists(Path.Combine(dir, "cache", "clip.mp4"))));
-            Player.Execute("click UICanvas/Common/mainpanel/Top/ReturnBtn");
-            Player.Frame();
+            // The photo comes after the video's index write; quitting writes the index again.
+            App.Built("4", 1);
+            App.Built("7", 4);
+            Player.Execute("quit");
+            Assert.Contains("photo.png", File.ReadAllText(Path.Combine(dir, "localcache.json")));
 
             Program.Configure(new[] { "--server", server.Url, "--book", App.Sample("sample.zip"), "--data", dir });
             Player.Reset();
@@ -128,7 +130,9 @@ public class RecognitionTests
             Assert.True(Player.RunUntil(() => GameObject.Find("4") != null));
             App.Built("4", 1);
             App.Built("5", 1);
+            App.Built("7", 4);
             Assert.StartsWith("file://", Util.ResourcePrefabDic["4_0_0"].resWWW.url);
+            Assert.StartsWith("file://", Util.ResourcePrefabDic["7_0_1"].resWWW.url);
             Assert.StartsWith("file://", Util.ResourcePrefabDic["5_0_0"].text);
             Assert.Equal(downloads, log.Count("GET /ftp/"));
         }

@@ -95,6 +95,14 @@ public class RemainingTests
             Assert.Same(target, model.parent);
             Assert.False(model.gameObject.activeSelf);
 
+            // Models lost out of the dictionary's order each go back to their own target.
+            var target2 = GameObject.Find("zhu-02").transform;
+            var model2 = target2.GetChild(0);
+            foreach (var command in new[] { "see zhu-01", "see zhu-02", "lose zhu-02", "lose zhu-01", "click Canvas/close" }) Player.Execute(command);
+            Assert.Same(target, model.parent);
+            Assert.Same(target2, model2.parent);
+            Assert.False(model.gameObject.activeSelf || model2.gameObject.activeSelf);
+
             Player.Execute("click ModelScanManager/Image/ReturnButton");
             Player.Frame();
             Assert.True(Player.Stopped);

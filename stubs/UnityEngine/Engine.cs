@@ -92,6 +92,13 @@ namespace UnityEngine
             activeScene = ""; sceneGeneration++;
         }
 
+        /// <summary>The app quits: the frame's work ends and the scene's objects are destroyed (OnDestroy runs).</summary>
+        internal static void Quit()
+        {
+            EndOfFrame();
+            foreach (var r in roots.ToList()) DestroyNow(r);
+        }
+
         internal static void LogException(Exception e)
         {
             while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
