@@ -116,6 +116,17 @@ public class NotesTests
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d$", item.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text);
             Assert.Equal("avatarImage", item.Find("GameObject/AvatarImage").GetComponent<Image>().sprite.name);
             Assert.Equal("", GameObject.Find("UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
+
+            // Current lists only the recognised page's comments, All lists them all.
+            Return("commentpanel");
+            App.Built("1", 1);
+            Open("CommentBtn", "commentpanel", 1);
+            Publish("commentpanel", "第一页好", () => Count("commentpanel") == 2);
+            Player.Execute("click UICanvas/Common/commentpanel/Top/CurrentButton");
+            Assert.True(Player.RunUntil(() => Count("commentpanel") == 1, 5));
+            Assert.Equal(new[] { "第一页好" }, Items("commentpanel", "InfoText"));
+            Player.Execute("click UICanvas/Common/commentpanel/Top/AllButton");
+            Assert.True(Player.RunUntil(() => Count("commentpanel") == 2));
             Assert.Empty(Player.Errors);
         }
     }

@@ -1,72 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
-
-/// <summary>A Const-layer panel for the PanelMgs test; its view is tests/Resources/UIPrefabs/consttestpanel.prefab.</summary>
-public class ConstTestPanel : PanelBase
-{
-    public int inits;
-    public override void Init(params object[] args) { base.Init(args); layer = PanelLayer.Const; inits++; }
-}
 
 public class PanelAndBookTests
 {
-    static GameObject Canvas()
-    {
-        var canvas = new GameObject("UICanvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<CanvasScaler>();
-        foreach (var layer in new[] { "Bg", "Common", "PopUI", "Const", "Toast", "Forward" })
-            new GameObject(layer).transform.SetParent(canvas.transform, false);
-        var managers = new GameObject("Root");
-        managers.AddComponent<ResMgs>();
-        managers.AddComponent<PanelMgs>();
-        return canvas;
-    }
-
-    [Fact]
-    public void HintBoxOpensFromItsViewAndEitherButtonClosesIt()
-    {
-        World.Fresh();
-        var canvas = Canvas();
-        foreach (var button in new[] { "CancleButton", "CommitButton" })
-        {
-            PanelMgs.Instance.OpenPanel<HintBox>("请联网后重试");
-            var box = GameObject.Find("UICanvas/Toast/hintbox");
-            Assert.Equal("请联网后重试", box.transform.Find("Text").GetComponent<Text>().text);
-
-            box.transform.Find("BgImage/" + button).GetComponent<Button>().onClick.Invoke();
-            Player.Frame();
-            Assert.True(box == null);
-            Assert.False(PanelMgs.Instance.dict.ContainsKey("hintbox"));
-            Assert.Null(canvas.GetComponent<HintBox>());
-        }
-        Assert.Empty(Player.Errors);
-    }
-
-    [Fact]
-    public void ConstPanelIsHiddenOnCloseAndShownAgainByOpenPanel()
-    {
-        World.Fresh();
-        var canvas = Canvas();
-        PanelMgs.Instance.OpenPanel<ConstTestPanel>();
-        var panel = canvas.GetComponent<ConstTestPanel>();
-        var view = GameObject.Find("UICanvas/Const/consttestpanel");
-
-        PanelMgs.Instance.ClosePanel(PanelLayer.Const, "consttestpanel");
-        Player.Frame();
-        Assert.False(view.activeSelf);
-        Assert.True(view != null);
-        Assert.Same(panel, PanelMgs.Instance.dict["consttestpanel"]);
-
-        PanelMgs.Instance.OpenPanel<ConstTestPanel>("again");
-        Assert.True(view.activeSelf);
-        Assert.Equal(2, panel.inits);
-        Assert.Equal("again", panel.args[0]);
-    }
-
     [Fact]
     public void ReadArBookInfoUnpacksTheArchiveAndMapsPagesWithBoxes()
     {

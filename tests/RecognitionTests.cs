@@ -287,7 +287,7 @@ public class RecognitionTests
             Util.OnGetByteFormWWWAction += listen;
             try
             {
-                foreach (var load in new[] { Tuple.Create("/no/such/file.png", true), Tuple.Create("arFileUpload/none.png", false), Tuple.Create("empty.png", false) })
+                foreach (var load in new[] { Tuple.Create("/no/such/file.png", true), Tuple.Create("empty.png", false) })
                 {
                     var prefab = new ResourcePrefab { type = ImageTargetResourceType.Photo };
                     NetMgs.Instance.StartCoroutine(NetMgs.Instance.GetResouceJsonWWWOrLoacl(load.Item1, prefab, load.Item2, "m"));

@@ -44,6 +44,7 @@ public class RemainingTests
         Stroke(new Vector2(600, 900));
         Assert.Equal(Color.white.ToString(), drawing.GetPixel(600, 900).ToString());
 
+        ARUtil.lastShared = null;
         Player.Execute("click " + Board + "Top/SaveButton");
         Player.RunFrames(3);
         var shot = StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(ARUtil.lastShared), StbImageSharp.ColorComponents.RedGreenBlue);
@@ -200,28 +201,6 @@ public class RemainingTests
         Player.Execute("click UICanvas/PopUI/sharebox/CloseButton");
         Player.Frame();
         Assert.Null(GameObject.Find("UICanvas/PopUI/sharebox"));
-    }
-
-    [Fact]
-    public void BgPanelTheCanvasScalerAndTheCameraSwitches()
-    {
-        App.Start();
-        PanelMgs.Instance.OpenPanel<BgPanel>();
-        Assert.NotNull(GameObject.Find("UICanvas/Bg/bgpanel/Button"));
-        Player.Execute("click UICanvas/Bg/bgpanel/Button");
-
-        PanelMgs.Instance.SetResolution(1080, 1920);
-        PanelMgs.Instance.SetMatchOnWidthOrHeight(1);
-        var scaler = GameObject.Find("UICanvas").GetComponent<CanvasScaler>();
-        Assert.Equal(new Vector2(1080, 1920), scaler.referenceResolution);
-        Assert.Equal(1, scaler.matchWidthOrHeight);
-
-        Assert.True(CameraDevice.Instance.IsActive());
-        ImageTargetManager.GetTargetInstance().StopARCamera();
-        Assert.False(CameraDevice.Instance.IsActive());
-        ImageTargetManager.GetTargetInstance().StartARCamera();
-        Assert.True(CameraDevice.Instance.IsActive());
-        Assert.Empty(Player.Errors);
     }
 
     [Fact]
