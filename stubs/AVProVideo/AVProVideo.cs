@@ -10,11 +10,11 @@ using UnityEngine.Events;
 
 namespace RenderHeads.Media.AVProVideo
 {
-    public enum ErrorCode { None, LoadFailed, DecodeFailed }
+    public enum ErrorCode { None, LoadFailed }
 
     public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
     {
-        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error }
+        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Error }
     }
 
     public interface IMediaControl
@@ -39,7 +39,7 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaPlayer : MonoBehaviour, IMediaControl, IMediaInfo, IMediaProducer
     {
-        public enum FileLocation { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPeristentDataFolder }
+        public enum FileLocation { AbsolutePathOrURL }
         static readonly HttpClient http = new HttpClient();
 
         public string m_VideoPath;

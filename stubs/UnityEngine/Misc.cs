@@ -13,13 +13,12 @@ namespace UnityEngine
         static double now;
         public static int frameCount { get; private set; }
         public static float deltaTime { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
-        public static float time { get { return (float)now; } }
         internal static double timeAsDouble { get { return now; } }
         internal static void Advance() { frameCount++; now += deltaTime; }
         internal static void Reset() { now = 0; frameCount = 0; }
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer }
+    public enum RuntimePlatform { Android, IPhonePlayer }
 
     public static class Application
     {
@@ -36,13 +35,13 @@ namespace UnityEngine
         public static int height = 1920;
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary }
     public struct Touch
     {
         public Vector2 position;
         public TouchPhase phase;
     }
-    public enum KeyCode { None, Escape, Return, Space, Backspace }
+    public enum KeyCode { Escape }
 
     public static class Input
     {
@@ -100,7 +99,6 @@ namespace UnityEngine
     {
         static readonly System.Random rng = new System.Random();
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-        public static int Range(int min, int max) { return rng.Next(min, max); }
     }
 
     public class Camera : Behaviour
@@ -147,7 +145,6 @@ namespace UnityEngine
             return (T)v;
         }
         public void Call(string method, params object[] args) { Invoke(target, BindingFlags.Instance, method, args); }
-        public T Call<T>(string method, params object[] args) { return Convert<T>(Invoke(target, BindingFlags.Instance, method, args)); }
         public void CallStatic(string method, params object[] args) { Invoke(null, BindingFlags.Static, method, args); }
         public T CallStatic<T>(string method, params object[] args) { return Convert<T>(Invoke(null, BindingFlags.Static, method, args)); }
         public T GetStatic<T>(string field)

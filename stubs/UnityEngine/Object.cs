@@ -83,7 +83,6 @@ namespace UnityEngine
         }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
-        public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
         internal IEnumerable<Component> Components { get { return components.Where(c => !c.destroyed); } }
 
         public static GameObject Find(string name) { return Engine.Find(name); }
@@ -97,7 +96,6 @@ namespace UnityEngine
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
         public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
         internal bool awoken, started;
     }

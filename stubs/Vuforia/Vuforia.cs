@@ -13,7 +13,7 @@ namespace Vuforia
 {
     public static class VuforiaUnity
     {
-        public enum StorageType { STORAGE_APP, STORAGE_APPRESOURCE, STORAGE_ABSOLUTE }
+        public enum StorageType { STORAGE_ABSOLUTE }
     }
 
     public interface ITrackableEventHandler
@@ -21,14 +21,11 @@ namespace Vuforia
         void OnTrackableStateChanged(TrackableBehaviour.Status previousStatus, TrackableBehaviour.Status newStatus);
     }
 
-    public class Trackable
-    {
-        public string Name { get; internal set; }
-    }
+    public class Trackable { }
 
     public class TrackableBehaviour : MonoBehaviour
     {
-        public enum Status { NO_POSE, LIMITED, DETECTED, TRACKED, EXTENDED_TRACKED }
+        public enum Status { NO_POSE, DETECTED, TRACKED, EXTENDED_TRACKED }
         internal readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
         internal DataSet dataSet;
         public string TrackableName { get; internal set; }
@@ -59,7 +56,7 @@ namespace Vuforia
                 var go = new GameObject(name);
                 var b = go.AddComponent<ImageTargetBehaviour>();
                 b.TrackableName = name;
-                b.Trackable = new Trackable { Name = name };
+                b.Trackable = new Trackable();
                 b.dataSet = this;
                 behaviours.Add(b);
             }
