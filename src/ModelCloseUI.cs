@@ -44,9 +44,10 @@ public class ModelCloseUI : MonoBehaviour {
                 {
                     break;
                 }
-                if (ModelParent.Find(item) != null)
+                var found = ModelParent.Find(item);
+                if (found != null)
                 {
-                    var model = ModelParent.Find(item).gameObject;
+                    var model = found.gameObject;
 
                     model.transform.gameObject.SetActive(false);
                     model.transform.SetParent(manager.modelDic[item]);
