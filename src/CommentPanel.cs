@@ -37,7 +37,7 @@ public class CommentPanel : PanelBase
 
     private CreateComment comm = new CreateComment();
 
-    private Dictionary<int, Sprite> IconDic;
+    private Dictionary<string, Sprite> IconDic;
 
 
     private bool isDownLoadFinish = false;
@@ -87,7 +87,7 @@ public class CommentPanel : PanelBase
             Debug.Log("进入了评论界面。没有信息");
             PanelMgs.Instance.OpenPanel<HintBox>("还没有评论哦~");
         }
-        IconDic = new Dictionary<int, Sprite>();
+        IconDic = new Dictionary<string, Sprite>();
     }
 
     public override void OnShowing()
@@ -180,6 +180,7 @@ public class CommentPanel : PanelBase
     {
         string newStr= Regex.Replace(text, @"\p{Cs}", string.Empty);
         text = newStr;
+        PublishInputField.text = text;
         
         if (text.Length > charCount && text.Length / charCount >= index)
         {
@@ -239,6 +240,7 @@ public class CommentPanel : PanelBase
                     PublishInputField.text = string.Empty;
                     RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, oldFiledHeight);
                     BgImageTrs.sizeDelta = new Vector2(BgImageTrs.sizeDelta.x, oldBgImageHeight);
+                    index = 1;
                 }
                 else
                 {
@@ -461,6 +463,7 @@ public class CommentPanel : PanelBase
         {
             Debug.Log("下载头像出错： " + w.error);
             spParent.GetComponent<Image>().sprite = SpriteManager.instance.avatarImage;
+            w.Dispose();
         }
         else
         {
@@ -469,16 +472,16 @@ public class CommentPanel : PanelBase
             {
                 Texture2D cardIcon = w.texture;
                 Sprite sp = Sprite.Create(cardIcon, new Rect(0, 0, cardIcon.width, cardIcon.height), new Vector2(0, 0));
-                if (IconDic.ContainsKey(sp.GetHashCode()))
+                if (IconDic.ContainsKey(url))
                 {
-                    spParent.GetComponent<Image>().sprite = IconDic[sp.GetHashCode()];
+                    spParent.GetComponent<Image>().sprite = IconDic[url];
                     Destroy(sp);
                     Destroy(cardIcon);
                 }
                 else
                 {
                     spParent.GetComponent<Image>().sprite = sp;
-                    IconDic.Add(sp.GetHashCode(), sp);
+                    IconDic.Add(url, sp);
                 }
                 w.Dispose();
            

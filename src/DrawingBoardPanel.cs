@@ -393,6 +393,8 @@ public class DrawingBoardPanel : PanelBase,IPointerDownHandler
         ObjectTracker tracker = TrackerManager.Instance.GetTracker<ObjectTracker>();
         ImageTargetManager.GetTargetInstance().StartObjectTracker(tracker);
         GameObject.Destroy(Util.ShareTexture);
+        GameObject.Destroy(texRender);
+        Util.DrawButtonAction -= DrawButtonName;
         //清除内存，优化处理
         Resources.UnloadUnusedAssets();
     }

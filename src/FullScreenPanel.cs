@@ -77,27 +77,27 @@ public class FullScreenPanel : PanelBase
         //判断显示的内容
         if (isPhoto)
         {
+            FullPhoto.gameObject.transform.parent.gameObject.SetActive(true);
             //判断是否为空
             if (sp != null)
             {
                 FullPhoto.sprite = sp;
-            }
-            FullPhoto.gameObject.transform.parent.gameObject.SetActive(true);
 
-            //设置图片宽高
-            Vector2 size = Vector2.zero;
-            Debug.Log(Screen.width + "=======================");
-            if (sp.texture.width >= sp.texture.height)
-            {
-                size = new Vector2(ScreenCanvasScale.x, ScreenCanvasScale.x * sp.texture.height / sp.texture.width);
-                Debug.Log(size);
+                //设置图片宽高
+                Vector2 size = Vector2.zero;
+                Debug.Log(Screen.width + "=======================");
+                if (sp.texture.width >= sp.texture.height)
+                {
+                    size = new Vector2(ScreenCanvasScale.x, ScreenCanvasScale.x * sp.texture.height / sp.texture.width);
+                    Debug.Log(size);
+                }
+                else
+                {
+                    size = new Vector2(ScreenCanvasScale.y * sp.texture.width / sp.texture.height / 1.3f, ScreenCanvasScale.y / 1.3f);
+                }
+                FullPhoto.GetComponent<RectTransform>().sizeDelta = size;
+                FullPhoto.transform.parent.GetComponent<RectTransform>().sizeDelta = size;
             }
-            else
-            {
-                size = new Vector2(ScreenCanvasScale.y * sp.texture.width / sp.texture.height / 1.3f, ScreenCanvasScale.y / 1.3f);
-            }
-            FullPhoto.GetComponent<RectTransform>().sizeDelta = size;
-            FullPhoto.transform.parent.GetComponent<RectTransform>().sizeDelta = size;
         }
         else
         {
@@ -229,6 +229,8 @@ public class FullScreenPanel : PanelBase
 
                 VideoProgressText.text = Helper.GetTimeString(0);
                 _setVideoSeekSliderValue = 0;
+                FullmediaPlayer.Control.Pause();
+                FullmediaPlayer.Control.Seek(0);
             }
         }
     }

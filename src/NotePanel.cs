@@ -147,7 +147,7 @@ public class NotePanel : PanelBase
         Util.OnWebFormAction += WebNoteAction;
         if (isAllPage && SpriteManager.instance!=null)
         {
-             if (Util.CurrentPageNum > 0 && WebInterface.NoteJson != null && WebInterface.NoteJson.status == 1 && WebInterface.NoteJson.data.Count > 0)
+             if (Util.CurrentPageNum > 0 && WebInterface.NoteJson != null && WebInterface.NoteJson.status == 1 && WebInterface.NoteJson.data != null && WebInterface.NoteJson.data.Count > 0)
              {
                  AllButton.GetComponent<Image>().sprite = SpriteManager.instance.allPageUnSelect;
                  CurrentButton.GetComponent<Image>().sprite = SpriteManager.instance.currentPageSelect;
@@ -177,6 +177,7 @@ public class NotePanel : PanelBase
     {
         string newStr = System.Text.RegularExpressions.Regex.Replace(text, @"\p{Cs}", string.Empty);//不允许输入emoji表情
         text = newStr;
+        PublishInputField.text = text;
         if (text.Length>charCount&&(text.Length/charCount) >= index)
         {
             index++;
@@ -328,7 +329,7 @@ public class NotePanel : PanelBase
                     PublishInputField.text = string.Empty;
                     RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, oldFieldHeight);
                     BgImageTrs.sizeDelta = new Vector2(BgImageTrs.sizeDelta.x, oldBgImageHeight);
-                    
+                    index = 1;
                 }
                 else
                 {

@@ -60,9 +60,9 @@ public class PanelBase : MonoBehaviour {
     /// </summary>
     protected virtual void Close()
     {
-        // GetType gives the most derived class, so each subclass closes under its own class name
-        // and not under PanelBase.
-        string name = GetType().ToString();
+        // GetType gives the most derived class, so each subclass closes under its own lower-cased
+        // class name, the key PanelMgs keeps it under, and not under PanelBase.
+        string name = GetType().ToString().ToLower();
         PanelMgs.Instance.ClosePanel(layer, name);
     }
 }

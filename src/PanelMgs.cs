@@ -62,12 +62,13 @@ public class PanelMgs : MonoBehaviour
     private void InitLayer()
     {
         //当加载ui物体时 前置工作是看场景中是否有ui管理物体 canvas
-        Canvas = GameObject.Find("UICanvas").transform;
-        mCanvasScaler = Canvas.GetComponent<CanvasScaler>();
+        Canvas = GameObject.Find("UICanvas")?.transform;
         if (Canvas == null) //表示场景中没有canvas
         {
             Debug.LogError("PanelRoot is null");
+            return;
         }
+        mCanvasScaler = Canvas.GetComponent<CanvasScaler>();
         mBgTrans = Canvas.Find("Bg");
         mCommonTrans = Canvas.Find("Common");
         mPopUITrans = Canvas.Find("PopUI");

@@ -41,7 +41,7 @@ public class Root : MonoBehaviour
         string[] usernameAndIcon = new string[2];
         usernameAndIcon[0] = InterfaceTool.Instance.UserName();
         usernameAndIcon[1] = InterfaceTool.Instance.UserSpPath();
-        if (usernameAndIcon == null || usernameAndIcon.Length < 2)
+        if (string.IsNullOrEmpty(usernameAndIcon[0]))
         {
             PanelMgs.Instance.OpenPanel<HintBox>("用户信息错误！请重新登陆！");
         }

@@ -94,10 +94,19 @@ public class NotesTests
             Player.Execute("click UICanvas/Common/notepanel/Bottom/BgImage/PublishButton");
             Assert.Equal("您还没有填写笔记~", Hint());
             CloseHint();
+            // Emoji are taken out of the field itself.
+            Player.Execute("type UICanvas/Common/notepanel/Bottom/BgImage/PublishInputField 好\U0001F600书");
+            Assert.Equal("好书", GameObject.Find("UICanvas/Common/notepanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
             Util.UserLoginName = "";
             Publish("notepanel", "没有读者的笔记", () => Hint() != null);
             Assert.Equal("缺少参数：loginname", Hint());
             Assert.Empty(Items("notepanel", "ContentText"));
+            CloseHint();
+            Return("notepanel");
+
+            // A reply without a note list opens the panel on all pages.
+            PanelMgs.Instance.OpenPanel<NotePanel>("{\"status\":1,\"msg\":\"\",\"data\":null}");
+            Assert.Equal("allPageSelect", Sprite("UICanvas/Common/notepanel/Top/AllButton"));
         }
     }
 
@@ -109,6 +118,8 @@ public class NotesTests
             App.Start("--server", server.Url, "--user", "bob");
             App.Built("3", 1);
             Open("CommentBtn", "commentpanel", 0);
+            Player.Execute("type UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField 好\U0001F600");
+            Assert.Equal("好", GameObject.Find("UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
             Publish("commentpanel", "好书", () => Items("commentpanel", "InfoText").Contains("好书"));
             var item = GameObject.Find("UICanvas/Common/commentpanel/Top/InfoScrollView/Viewport/Content").transform.GetChild(0);
             Assert.Equal("bob", item.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text);
@@ -129,6 +140,19 @@ public class NotesTests
             Assert.True(Player.RunUntil(() => Count("commentpanel") == 2));
             Assert.Empty(Player.Errors);
         }
+    }
+
+    [Fact]
+    public void CommentAvatarsFromOneAddressShareOneSprite()
+    {
+        App.Start();
+        App.Built("1", 1);
+        string item = "{\"evalutePageNo\":\"1\",\"evaluteContent\":\"a\",\"userIcon\":\"file://" + App.Sample("files/avatar.png") + "\",\"createTime\":{\"time\":0}}";
+        PanelMgs.Instance.OpenPanel<CommentPanel>("{\"status\":1,\"msg\":\"\",\"data\":{\"currentPageEvalute\":[" + item + "," + item + "]}}");
+        System.Func<Sprite[]> avatars = () => GameObject.Find("UICanvas/Common/commentpanel/Top/InfoScrollView/Viewport/Content").transform.Cast<Transform>()
+            .Select(t => t.Find("GameObject/AvatarImage").GetComponent<Image>().sprite).ToArray();
+        Assert.True(Player.RunUntil(() => avatars().Length == 2 && avatars().All(s => s != null && s.texture.width == 32)));
+        Assert.Same(avatars()[0], avatars()[1]);
     }
 
     [Fact]

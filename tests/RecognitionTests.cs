@@ -183,6 +183,12 @@ public class RecognitionTests
             Assert.Null(GameObject.Find("UICanvas/Toast/fullscreenpanel"));
             Assert.NotNull(GameObject.Find("UICanvas/Forward"));
             Assert.True(overlay.gameObject.activeSelf);
+            // A photo without a picture opens an empty full-screen view.
+            PanelMgs.Instance.OpenPanel<FullScreenPanel>(true, null);
+            Assert.NotNull(GameObject.Find("UICanvas/Toast/fullscreenpanel/Photo/Photo"));
+            Player.Execute("click UICanvas/Toast/fullscreenpanel/ReturnButton");
+            Player.Frame();
+            Assert.NotNull(GameObject.Find("UICanvas/Forward"));
 
             // QuitButton puts the overlay back on its page, hidden, and tracking starts again.
             Player.Execute("click UICanvas/Forward/imagetargetcontrolpanel/QuitButton");
@@ -235,6 +241,11 @@ public class RecognitionTests
             Player.RunSeconds(2f);
             Assert.Equal("00:00", Get<Text>(full, "Video/Progress/ProgressText").text);
             Assert.Equal(1, Get<Image>(full, "Video/VideoButton/Image").color.a);
+            // Played to its end, it plays again from the start.
+            Click(full.Find("Video/VideoButton"));
+            Player.RunSeconds(1.5f);
+            Assert.Equal("00:01", Get<Text>(full, "Video/Progress/ProgressText").text);
+            Assert.True(Get<MediaPlayer>(full, "Video/VideoPlayer").Control.IsPlaying());
             Assert.Empty(Player.Errors);
         }
     }

@@ -110,5 +110,11 @@ public class StartTests
             Player.Frame();
             Assert.Null(GameObject.Find("UICanvas/Toast/hintbox"));
         }
+        // A panel closing itself finds its entry under its lower-cased class name.
+        PanelMgs.Instance.OpenPanel<HintBox>("x");
+        typeof(PanelBase).GetMethod("Close", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(GameObject.Find("UICanvas").GetComponent<HintBox>(), null);
+        Player.Frame();
+        Assert.Null(GameObject.Find("UICanvas/Toast/hintbox"));
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the AVPro Video plug-in: MediaPlayer reads the video file (path, file:// or http
 // URL) in the background, takes its duration and picture size from it (TagLibSharp), and keeps a
-// play position that advances while playing. It decodes and shows no picture.
+// play position that advances while playing and stays at the end, where Play plays nothing, until
+// a Seek. It decodes and shows no picture.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -93,7 +94,6 @@ namespace RenderHeads.Media.AVProVideo
 
         public void Play()
         {
-            if (ready && timeMs >= durationMs) timeMs = 0;
             bool was = playing;
             playing = true;
             if (!was && ready) Events.Invoke(this, MediaPlayerEvent.EventType.Started, ErrorCode.None);
