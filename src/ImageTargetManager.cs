@@ -106,7 +106,8 @@ public class ImageTargetManager
             TrackerManager.Instance.GetStateManager().DestroyTrackableBehavioursForTrackable(behaviour.Trackable, true);
         }
         // Loading waits for Vuforia's started callback, so the tracker exists when LoadDataSet
-        // asks for it.
+        // asks for it. An earlier registration is dropped first, so LoadDataSet runs once.
+        VuforiaARController.Instance.UnregisterVuforiaStartedCallback(GetTargetInstance().LoadDataSet);
         VuforiaARController.Instance.RegisterVuforiaStartedCallback(GetTargetInstance().LoadDataSet);
     }
 
@@ -129,7 +130,8 @@ public class ImageTargetManager
         Debug.Log(tracker);
         Vuforia.DataSet dataSet = tracker.CreateDataSet();
         Debug.Log(dataSet);
-        // A failed load leaves the tracker running as it was, and no targets are prepared.
+        // A failed load leaves the tracker running as it was, destroys the new dataset, and no
+        // targets are prepared.
         if (dataSet.Load(dataSetPath, VuforiaUnity.StorageType.STORAGE_ABSOLUTE))
         {
             Debug.Log("====================");
@@ -152,6 +154,10 @@ public class ImageTargetManager
                 behaviour.GetComponent<ImageTargetBehaviour>().SetWidth(0.38f);
                 behaviour.gameObject.AddComponent<TargetTrackableEventHandler>();
             }
+        }
+        else
+        {
+            tracker.DestroyDataSet(dataSet, false);
         }
     }
 

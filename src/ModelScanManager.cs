@@ -32,6 +32,7 @@ public class ModelScanManager : MonoBehaviour {
         if (!string.IsNullOrEmpty(w3zip.error))
         {
             Debug.Log(w3zip.error);
+            yield break;
         }
         if (w3zip.isDone)
         {
@@ -119,6 +120,10 @@ public class ModelScanManager : MonoBehaviour {
                 trackable.gameObject.AddComponent<ModelSceneTargetEvent>();
             }
 
+        }
+        else
+        {
+            objectTracker.DestroyDataSet(dataSet, false);
         }
     }
 

@@ -4,7 +4,7 @@
  * shared model parent. Awake looks up the scanning indicator, the model parent and the canvas
  * close button by tag or name. Start registers this component with the target's TrackableBehaviour
  * so that OnTrackableStateChanged gets called. The modelClose flag links the two handlers: a find
- * sets it and the first loss that follows clears it.
+ * sets it and the first loss that follows hands every model to the model parent and clears it.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -101,7 +101,8 @@ public class ModelSceneTargetEvent : MonoBehaviour ,ITrackableEventHandler
     private void OnTrackingLost()
     {
        
-        for (int i = 0; i < transform.childCount; i++)
+        // Backwards, so a child handed to the model parent does not shift the ones still to come.
+        for (int i = transform.childCount - 1; i >= 0; i--)
         {
             Transform _modelChild = transform.GetChild(i);
             if (modelClose)//如果识别到关闭了 并且是开启状态就修改为关闭状态 并且将父物体重置为parent 不是开启状态关闭显示就可以了
@@ -113,7 +114,6 @@ public class ModelSceneTargetEvent : MonoBehaviour ,ITrackableEventHandler
                 _modelChild.localPosition = Vector3.zero;
                 _modelChild.localScale = Vector3.one;
                 _modelChild.localRotation = Quaternion.identity;                   
-                modelClose = false;
                 CloseBtn.SetActive(true);
             }
             else
@@ -122,6 +122,7 @@ public class ModelSceneTargetEvent : MonoBehaviour ,ITrackableEventHandler
             }
            
         }
+        modelClose = false;
         Debug.Log("Trackable " + mTrackableBehaviour.TrackableName + " lost");
     }
 

@@ -299,6 +299,7 @@ public class NetMgs : MonoBehaviour
                         Debug.Log("==============下载失败，请检查网络是否连接或资源是否存在==============");
                         PanelMgs.Instance.OpenPanel<HintBox>("下载失败，请检查网络是否连接");
                         prefab.status = -1;
+                        w3.Dispose();
                         Util.OnGetByteFormWWWAction(prefab);
                         yield break;
                     }
@@ -307,6 +308,7 @@ public class NetMgs : MonoBehaviour
                         if (w3.bytes.Length > 0)
                         {
                             byte[] mybyte = w3.bytes;
+                            w3.Dispose();
                             Debug.Log(mybyte.Length);
                             yield return 0;
                             System.IO.File.WriteAllBytes(pathLocal, mybyte);

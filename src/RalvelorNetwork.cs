@@ -56,6 +56,7 @@ public static class RalvelorNetwork   //网上资讯
                 Util.OnWebFormAction(WebMgsType.DownLoadNote, resultJsonStr);
 
                 sem.Release();
+                sem.Close();
             });
         }
         catch (Exception e)
@@ -98,6 +99,7 @@ public static class RalvelorNetwork   //网上资讯
                 Debug.Log("UpLoadCommentList:" + resultJsonStr);
                 Util.OnWebFormAction(WebMgsType.UpLoadNote, resultJsonStr);
                 sem.Release();
+                sem.Close();
             });
         }
         catch (Exception e)
@@ -144,6 +146,7 @@ public static class RalvelorNetwork   //网上资讯
                 Util.OnWebFormAction(WebMgsType.DownLoadComm, resultJsonStr);
 
                 sem.Release();
+                sem.Close();
             });
         }
         catch (Exception e)
@@ -183,6 +186,7 @@ public static class RalvelorNetwork   //网上资讯
                 Debug.Log("UpLoadCommentList:" + resultJsonStr);
                 Util.OnWebFormAction(WebMgsType.UpLoadComm, resultJsonStr);
                 sem.Release();
+                sem.Close();
             });
         }
         catch (Exception e)
@@ -220,6 +224,7 @@ public static class RalvelorNetwork   //网上资讯
                 resultJsonStr = response.Content;
                 Debug.Log("DownLoadARResouseDataResult:" + resultJsonStr);
                 sem.Release();
+                sem.Close();
             });
         }
         catch (Exception e)
@@ -253,6 +258,7 @@ public static class RalvelorNetwork   //网上资讯
                 resultJsonStr = response.Content;
                 Debug.Log("ARScanDataResult:" + resultJsonStr);
                 sem.Release();
+                sem.Close();
             });
         }
         finally { }

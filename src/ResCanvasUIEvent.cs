@@ -5,7 +5,8 @@
  * their clicks. Start subscribes OnLoadRes to Util.OnGetByteFormWWWAction and keeps the resource
  * keys whose first two underscore parts match the root and parent names. Each successful load
  * callback adds that resource's button through MyInstantiateBtn, and the first button is selected
- * automatically. A failed or empty load goes to ClearRes, which tears the whole target down.
+ * automatically. A failed or empty load of one of its own resources goes to ClearRes, which tears
+ * the whole target down.
  * Update polls player readiness, audio progress and Util.IsFound to keep the play controls in
  * step.
  */
@@ -108,7 +109,8 @@ public class ResCanvasUIEvent : MonoBehaviour
     /// <param name="arg2"></param>
     private void OnVideoEvent(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2)
     {
-        // Only ReadyToPlay changes any state; the other cases do nothing.
+        // ReadyToPlay marks the video ready; FinishedPlaying rewinds it and resets the button, so
+        // the next tap plays it again. The other cases do nothing.
         switch (arg1)
         {
             case MediaPlayerEvent.EventType.ReadyToPlay:
@@ -121,7 +123,9 @@ public class ResCanvasUIEvent : MonoBehaviour
 
                 break;
             case MediaPlayerEvent.EventType.FinishedPlaying:
-
+                mediaPlayer.Control.Seek(0);
+                VideoButton.GetComponent<Image>().color = new Color(1f, 1f, 1f, 1f);
+                isVideoPlay = false;
                 break;
         }
     }
@@ -290,7 +294,7 @@ public class ResCanvasUIEvent : MonoBehaviour
             Debug.Log("666666666666666666666666666666666666666666666666666666666666");
             MyInstantiateBtn(prefab);
         }
-        else//解析出来的资源不正确的错误操作
+        else if (resList.Exists(item => Util.ResourcePrefabDic.ContainsKey(item) && Util.ResourcePrefabDic[item] == prefab))//解析出来的资源不正确的错误操作
         {
             ClearRes(prefab);
         }
@@ -371,6 +375,8 @@ public class ResCanvasUIEvent : MonoBehaviour
                     OnResourceBtnClick(prefab, btn);
                 }
                 Debug.Log("实例化选项按钮-----按钮名称-" + item + "--------实例化完毕");
+                // One key holds this prefab; a broken first resource has already removed the keys.
+                break;
             }
         }
 
@@ -595,9 +601,9 @@ public class ResCanvasUIEvent : MonoBehaviour
             AudioSlider.value = audioSource.time / audioSource.clip.length;
             AudioProgressTimeText.text = ((int)(audioSource.time / 60)).ToString("00") + ":" + ((int)(audioSource.time % 60)).ToString("00");
             AudioLengTimeText.text = ((int)(audioSource.clip.length / 60)).ToString("00") + ":" + ((int)(audioSource.clip.length % 60)).ToString("00");
-            // Reaching the clip's length clears isAudioPlay and restores the play icon, so the
-            // next tap starts playback again.
-            if (audioSource.time >= audioSource.clip.length)
+            // Reaching the clip's length, or the source stopping there, clears isAudioPlay and
+            // restores the play icon, so the next tap starts playback again.
+            if (audioSource.time >= audioSource.clip.length || !audioSource.isPlaying)
             {
                 isAudioPlay = false;
                 AudioBtn.GetComponent<Image>().sprite = SpriteManager.instance.audioPlaySp;

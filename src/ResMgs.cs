@@ -249,13 +249,14 @@ public class ResMgs : MonoBehaviour
             if (desp[i].boxDescribe.Count > 0)
                 page.Add(desp[i]);
         }
-        // Pairs keys and filtered pages by position. With pageIndex 0 and 2 and pages p0 (1 box),
-        // p1 (0 boxes) and p2 (2 boxes), the keys come from p0 and p2 and the filtered list is p0,
-        // p2, so they line up. Fewer filtered pages than keys throws, and a repeated key makes Add
-        // throw.
+        // Each key is paired with the page that its pageIndex entry names, and only a page with
+        // boxes gets one. With pageIndex 2, 0 and 1 and pages p0 (1 box), p1 (0 boxes) and p2
+        // (2 boxes), p2's key maps to p2 and p0's to p0. A repeated key makes Add throw.
         for (int i = 0; i < ids.Count; i++)
         {
-            Util.PageInfoDic.Add(ids[i], page[i]);
+            ImageTargetDescribe des = desp[int.Parse(Util.myBook.pageIndex[i])];
+            if (page.Contains(des))
+                Util.PageInfoDic.Add(ids[i], des);
         }
         Debug.Log("页数       " + page.Count);
 

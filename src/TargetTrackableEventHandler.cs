@@ -52,6 +52,11 @@ public class TargetTrackableEventHandler : MonoBehaviour,
     bool IsResetRec = false;
 
     float f = 0;
+    /// <summary>
+    /// True while DownLoad waits to build the overlay, so a second find in that time starts no
+    /// second build.
+    /// </summary>
+    bool IsDownLoad = false;
     #region UNTIY_MONOBEHAVIOUR_METHODS
 
     bool IsAbortThread = false;
@@ -148,9 +153,10 @@ public class TargetTrackableEventHandler : MonoBehaviour,
                 PanelMgs.Instance.ClosePanel(PanelLayer.Toast, "loadpanel");
             }
 
-            // Build path: runs only when the target has no children and no overlay is recorded for
-            // it. A target whose overlay was moved to the camera is therefore not rebuilt.
-            if (transform.childCount == 0 && !Util.TargetAndResDic.ContainsValue(this.gameObject))
+            // Build path: runs only when the target has no children, no overlay is recorded for it
+            // and none is being built. A target whose overlay was moved to the camera is therefore
+            // not rebuilt.
+            if (transform.childCount == 0 && !Util.TargetAndResDic.ContainsValue(this.gameObject) && !IsDownLoad)
             {
                 Debug.Log("==========1=");
                 System.GC.Collect();
@@ -166,6 +172,7 @@ public class TargetTrackableEventHandler : MonoBehaviour,
 
     IEnumerator DownLoad()
     {
+        IsDownLoad = true;
         PanelMgs.Instance.ClosePanel(PanelLayer.Common, "scanningpanel");
         // Building starts about 1.035 s after this call. A loss within that window makes
         // LostTarget wait until boardParent exists.
@@ -184,6 +191,7 @@ public class TargetTrackableEventHandler : MonoBehaviour,
         // Recorded as overlay-to-target, which the ContainsValue check in OnTrackingFound relies
         // on.
         Util.TargetAndResDic.Add(boardParent, this.gameObject);
+        IsDownLoad = false;
 
         List<ImageTargetResourceBoxDescribe> boxList = imgDes.boxDescribe;
         for (int i = 0; i < boxList.Count; i++)
@@ -208,10 +216,12 @@ public class TargetTrackableEventHandler : MonoBehaviour,
             recTf.sizeDelta = Vector3.one * 1000;
             recTf.transform.localScale = Vector3.one / 1000;
             recTf.transform.SetParent(bd.transform.parent);
+            // The canvas lies in its board's plane, whatever the target's pose in the world.
+            recTf.transform.localRotation = Quaternion.identity;
             recTf.transform.position = bd.transform.position;
-            // Sized from the quad: bounds of 0.2 by 0.15 give 200 by 150 canvas units, which at
-            // scale 0.001 cover exactly the quad.
-            recTf.sizeDelta = new Vector2(bd.bounds.size.x, bd.bounds.size.y) * 1000;
+            // Sized from the quad's own axes: a scale of 0.2 by 0.15 gives 200 by 150 canvas units,
+            // which at scale 0.001 cover exactly the quad.
+            recTf.sizeDelta = new Vector2(bd.transform.lossyScale.x, bd.transform.lossyScale.y) * 1000;
             // The rotation is applied after sizing; the canvas is now a child of the board, so it
             // turns with it.
             obj.transform.localRotation = Quaternion.Euler(90, 0, 0);
@@ -350,8 +360,8 @@ public class TargetTrackableEventHandler : MonoBehaviour,
     IEnumerator LostTarget()
     {
         yield return new WaitForEndOfFrame();
-        // Acts only while some page is marked found; IsFound is shared by all targets.
-        if (Util.IsFound)
+        // Acts only while this page is the one marked found; IsFound is shared by all targets.
+        if (Util.IsFound && transform.name == Util.CurrentPageNum.ToString())
         {
             Debug.Log("===============识别物体脱卡=================");
             IsResetRec = false;

@@ -256,8 +256,9 @@ public  static class Util
     public static bool IsScanning = true;
     /// <summary>
     /// 对每个覆盖物的WWW 的url连接 准备好进行下一步缓存本地
+    /// Never null, so a load that finishes after the last overlay has gone reaches no one.
     /// </summary>
-    public static Action<ResourcePrefab> OnGetByteFormWWWAction;
+    public static Action<ResourcePrefab> OnGetByteFormWWWAction = delegate { };
 
     /// <summary>
     /// 主控物体的引用
@@ -396,9 +397,9 @@ public  static class Util
             string result = string.Empty;
             foreach (byte t in md5bytes)
             {
-                // Each byte becomes lowercase hex with no zero padding: 10 gives a and 171 gives
-                // ab, so a result can be shorter than 32 characters.
-                result += Convert.ToString(t, 16); //以十六进制字符串形式表示 
+                // Each byte becomes two lowercase hex digits: 10 gives 0a and 171 gives ab, so the
+                // result is always 32 characters.
+                result += t.ToString("x2"); //以十六进制字符串形式表示 
             }
             return result;
         }
@@ -506,9 +507,11 @@ public  static class Util
     {
         if (!string.IsNullOrEmpty(str))
         {
-            // UnescapeDataString decodes percent sequences as UTF-8. Empty or null input returns
-            // null.
-            str = System.Uri.UnescapeDataString(str);
+            // Percent sequences are decoded to bytes, which are read in codePage. Empty or null
+            // input returns null.
+            System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(codePage);
+            byte[] byStr = encoding.GetBytes(str);
+            str = encoding.GetString(System.Net.WebUtility.UrlDecodeToBytes(byStr, 0, byStr.Length));
             return str;
         }
         return null;

@@ -9,7 +9,7 @@ public class PanelAndBookTests
     public void ReadArBookInfoUnpacksTheArchiveAndMapsPagesWithBoxes()
     {
         var dir = World.Fresh();
-        string json = "{\"bookCode\":\"B1\",\"name\":\"Book\",\"pageIndex\":[\"0\",\"2\"],\"page\":[" +
+        string json = "{\"bookCode\":\"B1\",\"name\":\"Book\",\"pageIndex\":[\"2\",\"0\",\"1\"],\"page\":[" +
             "{\"index\":\"1\",\"boxDescribe\":[{\"boxPositionX\":0.1,\"resourceDescribe\":[{\"type\":3,\"path\":\"hello\"}]}]}," +
             "{\"index\":\"2\",\"boxDescribe\":[]}," +
             "{\"index\":\"3\",\"boxDescribe\":[{},{}]}]}";
@@ -26,7 +26,8 @@ public class PanelAndBookTests
         Assert.True(File.Exists(info.res_path));
 
         Assert.True(ResMgs.Instance.GetBookInfoFormJson(info.res_path));
-        Assert.Equal(new List<string> { "1", "3" }, new List<string>(Util.PageInfoDic.Keys));
+        // Keys follow pageIndex, each with its own page; the page without boxes has none.
+        Assert.Equal(new List<string> { "3", "1" }, new List<string>(Util.PageInfoDic.Keys));
         Assert.Equal(ImageTargetResourceType.Text, Util.PageInfoDic["1"].boxDescribe[0].resourceDescribe[0].type);
         Assert.Equal(2, Util.PageInfoDic["3"].boxDescribe.Count);
     }

@@ -25,14 +25,22 @@ public class RecognitionTests
         using (var server = new Served())
         {
             var dir = App.Start("--server", server.Url);
+            // A page turned in the world: each canvas still lies in its board's plane.
+            GameObject.Find("7").transform.localRotation = Quaternion.Euler(0, 0, 30);
             Player.Execute("see page-07");
             Assert.True(Util.IsFound);
             Assert.Equal(7, Util.CurrentPageNum);
             Player.RunSeconds(0.5f);
             Assert.NotNull(GameObject.Find("UICanvas/Toast/loadpanel"));
             Assert.Null(GameObject.Find("UICanvas/Common/scanningpanel"));
+            // Found again while the overlay is being built: one overlay all the same.
+            Player.Execute("see page-07");
 
             var overlay = App.Built("7", 4, false);
+            Player.RunSeconds(1.5f);
+            Assert.Equal(1, GameObject.Find("7").transform.childCount);
+            Assert.Single(Util.TargetAndResDic);
+            Assert.Equal(1, Math.Abs(Canvas(overlay).localRotation.w), 3);
             Assert.Equal(2, overlay.childCount);
             Assert.Equal(0.1f, overlay.Find("1").localPosition.x, 3);
             Assert.Equal(new Vector2(300, 200), ((RectTransform)Canvas(overlay).transform).sizeDelta);
@@ -54,6 +62,13 @@ public class RecognitionTests
             Assert.StartsWith(server.Url + "/ftp/", Util.ResourcePrefabDic["5_0_0"].text);
             Assert.True(Player.RunUntil(() => File.Exists(Path.Combine(cache, "clip.mp4")) && File.Exists(Path.Combine(dir, "localcache.json"))));
             Assert.Contains("clip.mp4", File.ReadAllText(Path.Combine(dir, "localcache.json")));
+
+            // Page 7 lost while page 5 is the page found: nothing of page 7 moves.
+            Player.Execute("lose page-07");
+            Player.RunFrames(2);
+            Assert.Same(GameObject.Find("7").transform, overlay.parent);
+            Assert.True(Util.IsFound);
+            Assert.Equal(5, Util.CurrentPageNum);
             Assert.Empty(Player.Errors);
         }
     }
@@ -94,6 +109,13 @@ public class RecognitionTests
             Assert.True(player.Control.IsPlaying());
             Click(video.Find("Video/VideoButton"));
             Assert.False(player.Control.IsPlaying());
+            // Played to its end, it plays again from the start at the next tap.
+            Click(video.Find("Video/VideoButton"));
+            Player.RunSeconds(3.2f);
+            Click(video.Find("Video/VideoButton"));
+            Player.RunFrames(3);
+            Assert.True(player.Control.IsPlaying());
+            Assert.InRange(player.Control.GetCurrentTimeMs(), 1, 500);
 
             var model = App.Built("6", 1).Find("0/model");
             var tree = model.GetChild(0).GetChild(0);
@@ -144,15 +166,34 @@ public class RecognitionTests
         using (var server = new Served())
         {
             App.Start("--server", server.Url);
+            App.Built("3", 1);
             Player.Execute("see page-08");
             Assert.True(Player.RunUntil(() => GameObject.Find("UICanvas/Toast/hintbox") != null));
             Player.RunFrames(2);
             Assert.Contains("\"下载失败，请检查网络是否连接\"", Player.Tree("UICanvas/Toast/hintbox"));
             Assert.Equal(0, GameObject.Find("8").transform.childCount);
-            Assert.Empty(Util.TargetAndResDic);
+            // Page 3's overlay is not page 8's to tear down.
+            Assert.Equal(1, GameObject.Find("3").transform.childCount);
+            Assert.Equal(new[] { "3_0_0" }, Util.ResourcePrefabDic.Keys);
+            Assert.Single(Util.TargetAndResDic);
             Assert.False(Util.IsFound);
             Assert.NotNull(GameObject.Find("UICanvas/Common/scanningpanel"));
         }
+    }
+
+    [Fact]
+    public void ABrokenFirstVideoTearsDownAPageThatHasMore()
+    {
+        App.Start();
+        // Page 2 opens with a video whose cached copy is gone, then its link.
+        Util.PageInfoDic["2"].boxDescribe[0].resourceDescribe.Insert(0, new ImageTargetResourceDescribe { type = ImageTargetResourceType.Video, path = "arFileUpload/clip.mp4", md5 = "v1" });
+        Util.localCatchList.Add(new ResourceInfo { type = ImageTargetResourceType.Video, md5 = "v1", cache_path = "/no/such/clip.mp4" });
+        Player.Execute("see page-02");
+        Assert.True(Player.RunUntil(() => GameObject.Find("UICanvas/Toast/hintbox") != null));
+        Player.RunFrames(2);
+        Assert.Contains("资源加载错误，请清空缓存后重试！", Player.Tree("UICanvas/Toast/hintbox"));
+        Assert.Equal(0, GameObject.Find("2").transform.childCount);
+        Assert.Empty(Player.Errors);
     }
 
     [Fact]

@@ -104,6 +104,14 @@ public class RemainingTests
             Assert.Same(target2, model2.parent);
             Assert.False(model.gameObject.activeSelf || model2.gameObject.activeSelf);
 
+            // A target with two models hands both to the model parent when it is lost.
+            var second = new GameObject("second").transform;
+            second.SetParent(target2);
+            Player.Execute("see zhu-02");
+            Player.Execute("lose zhu-02");
+            Assert.Same(GameObject.Find("modelparent").transform, model2.parent);
+            Assert.Same(GameObject.Find("modelparent").transform, second.parent);
+
             Player.Execute("click ModelScanManager/Image/ReturnButton");
             Player.Frame();
             Assert.True(Player.Stopped);
@@ -122,6 +130,7 @@ public class RemainingTests
             Assert.True(Player.RunUntil(() => log.Text.Contains("Connection refused")));
             Player.RunFrames(3);
             Assert.Null(GameObject.Find("zhu-01"));
+            Assert.False(File.Exists(Application.persistentDataPath + "\\model.zip"));
         }
     }
 
@@ -221,8 +230,8 @@ public class RemainingTests
         Assert.Equal("样书", book.bookName);
         Assert.Equal("笔记", book.content[0].contentList[0].noteContent);
 
-        // MD5 bytes are written without zero padding: 0x01 becomes "1".
-        Assert.Equal("90150983cd24fb0d6963f7d28e17f72", Util.GetFileMD5(Path.Combine(dir, "a.png")));
+        // Each MD5 byte gives two hex digits: 0x00 becomes "00".
+        Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Util.GetFileMD5(Path.Combine(dir, "a.png")));
         Assert.Equal(string.Empty, Util.GetFileMD5(Path.Combine(dir, "none.png")));
         var now = new DateTime(2026, 12, 18, 9, 30, 15, 250);
         Assert.Equal(now, Util.ConvertLongToDateTime(Util.ConvertDataTimeToLong(now)));

@@ -52,6 +52,19 @@ public class StartTests
     }
 
     [Fact]
+    public void ABookAskedForAgainBeforeTheCameraStartsLoadsOnce()
+    {
+        var dir = World.Fresh();
+        Program.Configure(new[] { "--book", App.Sample("sample.zip"), "--data", dir });
+        Player.LoadScene("book");
+        Player.Frame();
+        ImageTargetManager.GetTargetInstance().GetDataSet();
+        Assert.True(Player.RunUntil(() => GameObject.Find("1") != null));
+        Player.Frame();
+        Assert.Single(Vuforia.TrackerManager.Instance.GetTracker<Vuforia.ObjectTracker>().GetDataSets());
+    }
+
+    [Fact]
     public void StartGoesOnWhenTheAvatarCannotBeFetched()
     {
         using (var log = new Captured())

@@ -78,6 +78,7 @@ namespace Vuforia
         public DataSet CreateDataSet() { var d = new DataSet(); dataSets.Add(d); return d; }
         public bool ActivateDataSet(DataSet d) { if (d == null || !dataSets.Contains(d)) return false; if (!active.Contains(d)) active.Add(d); return true; }
         public bool DeactivateDataSet(DataSet d) { return active.Remove(d); }
+        public bool DestroyDataSet(DataSet d, bool destroyGameObjects) { active.Remove(d); return dataSets.Remove(d); }
         public IEnumerable<DataSet> GetDataSets() { return dataSets.ToList(); }
         public void DestroyAllDataSets(bool destroyTrackables)
         {
