@@ -15,6 +15,7 @@ public class NotesTests
     }
     static int Count(string panel) { return Items(panel, "").Length; }
     static string Sprite(string path) { return GameObject.Find(path).GetComponent<Image>().sprite.name; }
+    static string Field(string panel) { return GameObject.Find("UICanvas/Common/" + panel + "/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text; }
     static string Hint() { var h = GameObject.Find("UICanvas/Toast/hintbox"); return h == null ? null : h.transform.Find("Text").GetComponent<Text>().text; }
     static void CloseHint() { if (Hint() != null) { Player.Execute("click UICanvas/Toast/hintbox/BgImage/CommitButton"); Player.Frame(); } }
     /// <summary>Opens the panel and waits until its list holds that many items (none: until the hint says so).</summary>
@@ -51,7 +52,7 @@ public class NotesTests
                 Publish("notepanel", "第" + page + "页的笔记", () => Items("notepanel", "GameObject/PageText").FirstOrDefault() == "第" + page + "页");
                 Assert.Equal("第" + page + "页的笔记", Items("notepanel", "ContentText")[0]);
                 Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d$", Items("notepanel", "GameObject/Text")[0]);
-                Assert.Equal("", GameObject.Find("UICanvas/Common/notepanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
+                Assert.Equal("", Field("notepanel"));
                 Return("notepanel");
                 Assert.Null(GameObject.Find("UICanvas/Common/notepanel"));
                 Assert.NotNull(GameObject.Find("UICanvas/Common/scanningpanel"));
@@ -96,7 +97,7 @@ public class NotesTests
             CloseHint();
             // Emoji are taken out of the field itself.
             Player.Execute("type UICanvas/Common/notepanel/Bottom/BgImage/PublishInputField 好\U0001F600书");
-            Assert.Equal("好书", GameObject.Find("UICanvas/Common/notepanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
+            Assert.Equal("好书", Field("notepanel"));
             Util.UserLoginName = "";
             Publish("notepanel", "没有读者的笔记", () => Hint() != null);
             Assert.Equal("缺少参数：loginname", Hint());
@@ -119,14 +120,14 @@ public class NotesTests
             App.Built("3", 1);
             Open("CommentBtn", "commentpanel", 0);
             Player.Execute("type UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField 好\U0001F600");
-            Assert.Equal("好", GameObject.Find("UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
+            Assert.Equal("好", Field("commentpanel"));
             Publish("commentpanel", "好书", () => Items("commentpanel", "InfoText").Contains("好书"));
             var item = GameObject.Find("UICanvas/Common/commentpanel/Top/InfoScrollView/Viewport/Content").transform.GetChild(0);
             Assert.Equal("bob", item.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text);
             Assert.Equal("第3页", item.Find("GameObject/GameObject/NameAndPage/PageText").GetComponent<Text>().text);
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d$", item.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text);
             Assert.Equal("avatarImage", item.Find("GameObject/AvatarImage").GetComponent<Image>().sprite.name);
-            Assert.Equal("", GameObject.Find("UICanvas/Common/commentpanel/Bottom/BgImage/PublishInputField").GetComponent<InputField>().text);
+            Assert.Equal("", Field("commentpanel"));
 
             // Current lists only the recognised page's comments, All lists them all.
             Return("commentpanel");
