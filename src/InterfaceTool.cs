@@ -15,7 +15,7 @@ public class InterfaceTool
 
 
     private static InterfaceTool _instance;
-    private const string AndroidJavaFacebookClass = "com.founder.dps.utils.ARUtil";
+    private const string AndroidJavaARUtilClass = "com.founder.dps.utils.ARUtil";
     private AndroidJavaClass usermethod;
     private InterfaceTool()
     {
@@ -44,10 +44,10 @@ public class InterfaceTool
             if (usermethod == null)
             {
                 //用户信息
-                usermethod = new AndroidJavaClass(AndroidJavaFacebookClass);
+                usermethod = new AndroidJavaClass(AndroidJavaARUtilClass);
                 if (usermethod == null)
                 {
-                    throw new MissingReferenceException(string.Format("AndroidFacebook failed to load {0} class", AndroidJavaFacebookClass));
+                    throw new MissingReferenceException(string.Format("AndroidFacebook failed to load {0} class", AndroidJavaARUtilClass));
                 }
             }
             return usermethod;
@@ -62,9 +62,9 @@ public class InterfaceTool
         // The host is notified first. Then DestroyActivity is called on the current Unity
         // activity.
         UserMethod.CallStatic("callBackMyAPP");
-        AndroidJavaClass aa = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject jj = aa.GetStatic<AndroidJavaObject>("currentActivity");
-        jj.Call("DestroyActivity");
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        currentActivity.Call("DestroyActivity");
     }
 
     /// <summary>
