@@ -29,7 +29,7 @@ public class CommentPanel : PanelBase
     public bool isAllPage=true;
 
 
-    private float oldFiledHeight;
+    private float oldFieldHeight;
     private float oldBgImageHeight;
 
     private WebMsg webMsg = new WebMsg();
@@ -40,13 +40,13 @@ public class CommentPanel : PanelBase
     private Dictionary<string, Sprite> IconDic;
 
 
-    private bool isDownLoadFinish = false;
+    private bool isUpLoadFinish = false;
 
 
-    private string isDownLoadResult = string.Empty;
+    private string isUpLoadResult = string.Empty;
 
     private bool isDownCommentFinish = false;
-    private string isDownCommentFResult = string.Empty;
+    private string isDownCommentResult = string.Empty;
 
     public CommentPanel()
        {        
@@ -61,14 +61,14 @@ public class CommentPanel : PanelBase
 
         if (args.Length > 0)
         {
-            string texpath = args[0].ToString();
-            if (!string.IsNullOrEmpty(texpath))
+            string commentJson = args[0].ToString();
+            if (!string.IsNullOrEmpty(commentJson))
             {
                 try
                 {
 
                     Debug.Log("进入了笔记界面。但是未正确解析评论");
-                WebInterface.CommentJson = Util.DeserializeObject<GetCommentJson>(texpath);
+                WebInterface.CommentJson = Util.DeserializeObject<GetCommentJson>(commentJson);
                 }
                 catch 
                 {
@@ -133,7 +133,7 @@ public class CommentPanel : PanelBase
 
         InfoContent = InfoScrollView.Find("Viewport/Content");
         Bar = InfoScrollView.Find("Scrollbar Vertical").GetComponent<Scrollbar>();
-        oldFiledHeight = RectTransInputField.sizeDelta.y;
+        oldFieldHeight = RectTransInputField.sizeDelta.y;
         oldBgImageHeight = BgImageTrs.sizeDelta.y;
         Bar.value = 1;
         PublishInputField.onValueChanged.AddListener(OnPublishInputField);
@@ -178,16 +178,15 @@ public class CommentPanel : PanelBase
     //当输入字符长度大于特定值，高度变大
     private void OnPublishInputField(string text)
     {
-        string newStr= Regex.Replace(text, @"\p{Cs}", string.Empty);
-        text = newStr;
+        text = Regex.Replace(text, @"\p{Cs}", string.Empty);
         PublishInputField.text = text;
         
         if (text.Length > charCount && text.Length / charCount >= index)
         {
             index++;
-            float adduHe =PublishInputField.textComponent.fontSize + PublishInputField.textComponent.lineSpacing;
-            RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, RectTransInputField.sizeDelta.y + adduHe);
-            BgImageTrs.sizeDelta = new Vector2(BgImageTrs.sizeDelta.x, BgImageTrs.sizeDelta.y + adduHe);
+            float fieldHeight =PublishInputField.textComponent.fontSize + PublishInputField.textComponent.lineSpacing;
+            RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, RectTransInputField.sizeDelta.y + fieldHeight);
+            BgImageTrs.sizeDelta = new Vector2(BgImageTrs.sizeDelta.x, BgImageTrs.sizeDelta.y + fieldHeight);
 
         }          
     }
@@ -209,10 +208,7 @@ public class CommentPanel : PanelBase
         comm.goodsCode = Util.myBook.bookCode;
         comm.loginname = Util.UserLoginName;
         comm.createtime = Util.ConvertDataTimeToLong(DateTime.Now);
-        string data=PublishInputField.text;
-
-        data = Uri.EscapeDataString(data);
-        comm.evaluteContent = data;
+        comm.evaluteContent = Uri.EscapeDataString(PublishInputField.text);
         comm.evaluteLevel = "5";
         RalvelorNetwork.UpLoadCommentList(WebInterface.UpLoadCommentUrl, comm);
     }
@@ -220,12 +216,12 @@ public class CommentPanel : PanelBase
     public override void Update()
     {
         base.Update();
-        if (isDownLoadFinish)
+        if (isUpLoadFinish)
         {
-            isDownLoadFinish = false;
+            isUpLoadFinish = false;
             try
             {
-                webMsg = Util.DeserializeObject<WebMsg>(isDownLoadResult);
+                webMsg = Util.DeserializeObject<WebMsg>(isUpLoadResult);
                 if (webMsg.status == 1)
                 {
                     if (isAllPage)
@@ -238,7 +234,7 @@ public class CommentPanel : PanelBase
                     }
 
                     PublishInputField.text = string.Empty;
-                    RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, oldFiledHeight);
+                    RectTransInputField.sizeDelta = new Vector2(RectTransInputField.sizeDelta.x, oldFieldHeight);
                     BgImageTrs.sizeDelta = new Vector2(BgImageTrs.sizeDelta.x, oldBgImageHeight);
                     index = 1;
                 }
@@ -259,7 +255,7 @@ public class CommentPanel : PanelBase
             Debug.Log("下载完评论了");
             try
             {
-                WebInterface.CommentJson = Util.DeserializeObject<GetCommentJson>(isDownCommentFResult);
+                WebInterface.CommentJson = Util.DeserializeObject<GetCommentJson>(isDownCommentResult);
                 if (WebInterface.CommentJson.status == 1)
                 {
                     if (WebInterface.CommentJson.data.allEvalute != null)
@@ -291,13 +287,13 @@ public class CommentPanel : PanelBase
     {
         if (type == WebMgsType.UpLoadComm)
         {
-            isDownLoadResult = str;
-            isDownLoadFinish = true;
+            isUpLoadResult = str;
+            isUpLoadFinish = true;
         }
         if(type== WebMgsType.DownLoadComm)
         {
             isDownCommentFinish = true;
-            isDownCommentFResult = str;
+            isDownCommentResult = str;
         }
        
     }
@@ -356,7 +352,7 @@ public class CommentPanel : PanelBase
             {
                 for (int i = 0; i < WebInterface.CommentJson.data.allEvalute.Count; i++)
                 {
-                    InstantiateNoteItem(InfoContent.transform, WebInterface.CommentJson.data.allEvalute[i]);
+                    InstantiateCommentItem(InfoContent.transform, WebInterface.CommentJson.data.allEvalute[i]);
 
 
                     if (i == WebInterface.CommentJson.data.allEvalute.Count - 1)
@@ -379,7 +375,7 @@ public class CommentPanel : PanelBase
             {
                 for (int i = 0; i < WebInterface.CommentJson.data.currentPageEvalute.Count; i++)
                 {
-                    InstantiateNoteItem(InfoContent.transform, WebInterface.CommentJson.data.currentPageEvalute[i]);
+                    InstantiateCommentItem(InfoContent.transform, WebInterface.CommentJson.data.currentPageEvalute[i]);
                     if (i == WebInterface.CommentJson.data.currentPageEvalute.Count - 1)
                     {
                         isfinish = true;
@@ -403,55 +399,55 @@ public class CommentPanel : PanelBase
     }
 
     //动态生成评论条目
-    private void InstantiateNoteItem(Transform trsParent, CommentPage cpage)
+    private void InstantiateCommentItem(Transform trsParent, CommentPage cpage)
     {
-        GameObject noteItem = ObjectPool.GetInstance().GetObj("CommentItem");
-        noteItem.transform.SetParent(trsParent);
-        noteItem.transform.SetSiblingIndex(trsParent.childCount - 1);
-        noteItem.transform.localPosition = Vector3.zero;
-        noteItem.transform.localRotation = Quaternion.identity;
-        noteItem.transform.localScale = Vector3.one;
+        GameObject commentItem = ObjectPool.GetInstance().GetObj("CommentItem");
+        commentItem.transform.SetParent(trsParent);
+        commentItem.transform.SetSiblingIndex(trsParent.childCount - 1);
+        commentItem.transform.localPosition = Vector3.zero;
+        commentItem.transform.localRotation = Quaternion.identity;
+        commentItem.transform.localScale = Vector3.one;
 
-        noteItem.transform.Find("GameObject/GameObject/NameAndPage/PageText").GetComponent<Text>().text = "第" + cpage.evalutePageNo + "页";
+        commentItem.transform.Find("GameObject/GameObject/NameAndPage/PageText").GetComponent<Text>().text = "第" + cpage.evalutePageNo + "页";
         DateTime dt = Util.ConvertLongToDateTime(cpage.createTime.time);
-        noteItem.transform.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text = GetDateString(dt);
+        commentItem.transform.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text = GetDateString(dt);
 
-        noteItem.transform.Find("InfoText").GetComponent<Text>().text =Uri.UnescapeDataString(cpage.evaluteContent);
+        commentItem.transform.Find("InfoText").GetComponent<Text>().text =Uri.UnescapeDataString(cpage.evaluteContent);
         Debug.Log(Uri.UnescapeDataString(cpage.evaluteContent) + "===============================");
 
         if (!string.IsNullOrEmpty(cpage.userIcon))
         {
-            StartCoroutine(WWWUserIcon(noteItem.transform.Find("GameObject/AvatarImage"), cpage.userIcon));
+            StartCoroutine(WWWUserIcon(commentItem.transform.Find("GameObject/AvatarImage"), cpage.userIcon));
         }
         else
         {
-        noteItem.transform.Find("GameObject/AvatarImage").GetComponent<Image>().sprite = SpriteManager.instance.avatarImage;
+        commentItem.transform.Find("GameObject/AvatarImage").GetComponent<Image>().sprite = SpriteManager.instance.avatarImage;
 
         }
 
-        noteItem.transform.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text = cpage.buyerLoginname;
+        commentItem.transform.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text = cpage.buyerLoginname;
     }
     //当发布按钮被按下时动态生成item
     private void InstantiateCreatComment(Transform trsParent, Sprite sp, CreateComment comm)
     {
-        GameObject noteItem = ObjectPool.GetInstance().GetObj("CommentItem");
-        noteItem.transform.SetParent(trsParent);
-        noteItem.transform.SetSiblingIndex(0);
-        noteItem.transform.localPosition = Vector3.zero;
-        noteItem.transform.localRotation = Quaternion.identity;
-        noteItem.transform.localScale = Vector3.one;
-        noteItem.transform.Find("GameObject/GameObject/NameAndPage/PageText").GetComponent<Text>().text = "第" + comm.evalutePage + "页";
+        GameObject commentItem = ObjectPool.GetInstance().GetObj("CommentItem");
+        commentItem.transform.SetParent(trsParent);
+        commentItem.transform.SetSiblingIndex(0);
+        commentItem.transform.localPosition = Vector3.zero;
+        commentItem.transform.localRotation = Quaternion.identity;
+        commentItem.transform.localScale = Vector3.one;
+        commentItem.transform.Find("GameObject/GameObject/NameAndPage/PageText").GetComponent<Text>().text = "第" + comm.evalutePage + "页";
 
         DateTime dt = Util.ConvertLongToDateTime(comm.createtime);
 
-        noteItem.transform.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text = GetDateString(dt);
-        noteItem.transform.Find("InfoText").GetComponent<Text>().text = Uri.UnescapeDataString(comm.evaluteContent);
+        commentItem.transform.Find("GameObject/GameObject/TimeText").GetComponent<Text>().text = GetDateString(dt);
+        commentItem.transform.Find("InfoText").GetComponent<Text>().text = Uri.UnescapeDataString(comm.evaluteContent);
         if(sp!=null)
         {
-            noteItem.transform.Find("GameObject/AvatarImage").GetComponent<Image>().sprite = sp;
+            commentItem.transform.Find("GameObject/AvatarImage").GetComponent<Image>().sprite = sp;
 
         }
-        noteItem.transform.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text = comm.loginname;
+        commentItem.transform.Find("GameObject/GameObject/NameAndPage/NameText").GetComponent<Text>().text = comm.loginname;
     }
 
     //普通头像

@@ -55,8 +55,8 @@ public class NotePanel : PanelBase
     private float oldFieldHeight;
     private float oldBgImageHeight;
 
-    private bool isDownLoadFinish = false;
-    private string isDownLoadResult=string.Empty;
+    private bool isUpLoadFinish = false;
+    private string isUpLoadResult=string.Empty;
 
     private bool isDownNoteFinish = false;
     private string isDownNoteResult = string.Empty;
@@ -74,12 +74,12 @@ public class NotePanel : PanelBase
         }
         else
         {
-            string className = args[0].ToString();
-            if (!string.IsNullOrEmpty(className))
+            string noteJson = args[0].ToString();
+            if (!string.IsNullOrEmpty(noteJson))
             {
                 try
                 {
-                    WebInterface.NoteJson = Util.DeserializeObject<GetNoteJson>(className);
+                    WebInterface.NoteJson = Util.DeserializeObject<GetNoteJson>(noteJson);
                 }
                 catch
                 {
@@ -175,8 +175,7 @@ public class NotePanel : PanelBase
 
     private void OnPublishInputField(string text)
     {
-        string newStr = System.Text.RegularExpressions.Regex.Replace(text, @"\p{Cs}", string.Empty);//不允许输入emoji表情
-        text = newStr;
+        text = System.Text.RegularExpressions.Regex.Replace(text, @"\p{Cs}", string.Empty);//不允许输入emoji表情
         PublishInputField.text = text;
         if (text.Length>charCount&&(text.Length/charCount) >= index)
         {
@@ -317,12 +316,12 @@ public class NotePanel : PanelBase
     public override void Update()
     {
         base.Update();
-        if (isDownLoadFinish)
+        if (isUpLoadFinish)
         {
-            isDownLoadFinish = false;
+            isUpLoadFinish = false;
             try
             {
-                webMsg = Util.DeserializeObject<WebMsg>(isDownLoadResult);
+                webMsg = Util.DeserializeObject<WebMsg>(isUpLoadResult);
                 if (webMsg.status == 1)
                 {
                     InstantiateCreateNoteItem(InfoContent, Util.CurrentPageNum, note);
@@ -373,8 +372,8 @@ public class NotePanel : PanelBase
     {
         if (type == WebMgsType.UpLoadNote)
         {
-            isDownLoadResult = str;
-            isDownLoadFinish = true;
+            isUpLoadResult = str;
+            isUpLoadFinish = true;
         }
         if (type == WebMgsType.DownLoadNote)
         {
