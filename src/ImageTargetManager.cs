@@ -166,10 +166,10 @@ public class ImageTargetManager
     /// </summary>
     void DestroyAllDataSets()
     {
-        var res = TrackerManager.Instance.GetTracker<Vuforia.ObjectTracker>();
+        var tracker = TrackerManager.Instance.GetTracker<Vuforia.ObjectTracker>();
         // With false, the trackables' GameObjects stay in the scene while the datasets are
         // destroyed.
-        res.DestroyAllDataSets(false);
+        tracker.DestroyAllDataSets(false);
     }
 
     /// <summary>

@@ -17,12 +17,12 @@ public class ModelScanManager : MonoBehaviour {
     void Start () {
         returnButton = transform.Find("Image/ReturnButton").GetComponent<Button>();
         returnButton.onClick.AddListener(OnReturnButton);
-        StartCoroutine(DownXml());
+        StartCoroutine(DownModelZip());
         Debug.Log("====进入======");
         modelDic = new Dictionary<string, Transform>();
     }
 
-    IEnumerator DownXml()
+    IEnumerator DownModelZip()
     {
         Debug.Log("========================================================="+DownLoadPath+zipname);
         WWW w3zip = new WWW(DownLoadPath + zipname);
@@ -54,8 +54,8 @@ public class ModelScanManager : MonoBehaviour {
             }
 
             //删除原本的
-            var tbsm = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
-            foreach (var item in tbsm)
+            var behaviours = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
+            foreach (var item in behaviours)
             {
                 TrackerManager.Instance.GetStateManager().DestroyTrackableBehavioursForTrackable(item.Trackable);
             }
@@ -83,8 +83,8 @@ public class ModelScanManager : MonoBehaviour {
 
             objectTracker.Start();
 
-            var tbs = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
-            foreach (var trackable in tbs)
+            var behaviours = TrackerManager.Instance.GetStateManager().GetTrackableBehaviours();
+            foreach (var trackable in behaviours)
             {
                 trackable.gameObject.name = trackable.TrackableName;
                 trackable.transform.localPosition = Vector3.zero;
@@ -92,10 +92,10 @@ public class ModelScanManager : MonoBehaviour {
                 trackable.transform.localScale = Vector3.one;
 
                 GameObject gameObject;
-                var testtran = "zhu";
-                if (trackable.TrackableName.Contains(testtran))
+                var zhuPrefabName = "zhu";
+                if (trackable.TrackableName.Contains(zhuPrefabName))
                 {
-                    gameObject = Instantiate(Resources.Load("UIPrefabs/" + testtran)) as GameObject;
+                    gameObject = Instantiate(Resources.Load("UIPrefabs/" + zhuPrefabName)) as GameObject;
                 }
                 else
                 {

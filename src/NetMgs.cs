@@ -250,11 +250,11 @@ public class NetMgs : MonoBehaviour
                 // the cached copy instead.
                 if (isLocal) //www 输入为备份路径
                 {
-                    string[] f = path.Split('/');
-                    string o = f[f.Length - 1];
-                    if (!(Util.TrackResNameList.Contains(o)))
+                    string[] st = path.Split('/');
+                    string name = st[st.Length - 1];
+                    if (!(Util.TrackResNameList.Contains(name)))
                     {
-                        Util.TrackResNameList.Add(o);
+                        Util.TrackResNameList.Add(name);
                     }
                     if (Application.platform == RuntimePlatform.IPhonePlayer)
                     {

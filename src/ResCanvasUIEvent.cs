@@ -104,14 +104,14 @@ public class ResCanvasUIEvent : MonoBehaviour
     /// <summary>
     /// 加载视频监听事件
     /// </summary>
-    /// <param name="arg0"></param>
-    /// <param name="arg1"></param>
-    /// <param name="arg2"></param>
-    private void OnVideoEvent(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2)
+    /// <param name="player"></param>
+    /// <param name="eventType"></param>
+    /// <param name="errorCode"></param>
+    private void OnVideoEvent(MediaPlayer player, MediaPlayerEvent.EventType eventType, ErrorCode errorCode)
     {
         // ReadyToPlay marks the video ready; FinishedPlaying rewinds it and resets the button, so
         // the next tap plays it again. The other cases do nothing.
-        switch (arg1)
+        switch (eventType)
         {
             case MediaPlayerEvent.EventType.ReadyToPlay:
                 IsReadyOrPlay = true;
@@ -152,7 +152,6 @@ public class ResCanvasUIEvent : MonoBehaviour
                 parentName = transform.parent.name;
                 if (string.Equals(transform.root.name, modelname) && string.Equals(parentName, str[1]))
                 {
-                    string name = parentName + "_" + str[1] + "_" + str[2];
                     resList.Add(Util.ResourcePrefabList[i]);
                     Debug.Log("添加选项按钮-----按钮名称-" + Util.ResourcePrefabList[i] + "--------添加完毕");
                 }
@@ -320,21 +319,21 @@ public class ResCanvasUIEvent : MonoBehaviour
         Util.TargetAndResDic.Remove(gameObject.transform.parent.parent.gameObject);
         // Matching keys are collected first and removed afterwards, because removing from
         // Util.ResourcePrefabList while indexing it would skip entries.
-        List<string> nameresPreList = new List<string>();
+        List<string> removeKeys = new List<string>();
         for (int i = 0; i < Util.ResourcePrefabList.Count; i++)
         {
             string[] strs = Util.ResourcePrefabList[i].Split('_');
             if (strs[0].Equals(transform.root.name))
             {
-                nameresPreList.Add(Util.ResourcePrefabList[i]);
+                removeKeys.Add(Util.ResourcePrefabList[i]);
             }
         }
-        for (int i = 0; i < nameresPreList.Count; i++)
+        for (int i = 0; i < removeKeys.Count; i++)
         {
-            Util.ResourcePrefabDic.Remove(nameresPreList[i]);
-            Util.ResourcePrefabList.Remove(nameresPreList[i]);
+            Util.ResourcePrefabDic.Remove(removeKeys[i]);
+            Util.ResourcePrefabList.Remove(removeKeys[i]);
         }
-        nameresPreList.Clear();
+        removeKeys.Clear();
         PanelMgs.Instance.OpenPanel<ScanningPanel>();
         PanelMgs.Instance.ClosePanel(PanelLayer.Toast, "loadpanel");
         // Unity destroys the object at the end of the frame, so the caller's remaining statements

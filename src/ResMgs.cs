@@ -202,18 +202,18 @@ public class ResMgs : MonoBehaviour
 
     public void ReadArBookInfo(string path)
     {
-        string[] bookName = path.Split('/');
+        string[] pathParts = path.Split('/');
         // The archive's base name is only logged; for example, books/demo.zip gives demo.
-        string[] name = bookName[bookName.Length - 1].Split('.');
-        Debug.Log(name[0]);
-        string pa = Util.APPPATH;
+        string[] nameParts = pathParts[pathParts.Length - 1].Split('.');
+        Debug.Log(nameParts[0]);
+        string unzipPath = Util.APPPATH;
         Debug.Log(path);
         // Replaces Util.zipInfo with a new instance and hands it to ZipUtility.UnzipFile, which
         // unpacks the archive into the persistent-data folder.
         Util.zipInfo = new UnZipPathInfo();
         
-        Debug.Log(pa);
-        ZipUtility.UnzipFile(path, pa, Util.zipInfo, null, null);
+        Debug.Log(unzipPath);
+        ZipUtility.UnzipFile(path, unzipPath, Util.zipInfo, null, null);
     }
 
 
@@ -240,25 +240,25 @@ public class ResMgs : MonoBehaviour
         }
 
 
-        List<ImageTargetDescribe> desp = Util.myBook.page;
-        Debug.Log(desp.Count + "********************************");
-        List<ImageTargetDescribe> page = new List<ImageTargetDescribe>();
+        List<ImageTargetDescribe> pages = Util.myBook.page;
+        Debug.Log(pages.Count + "********************************");
+        List<ImageTargetDescribe> pagesWithBoxes = new List<ImageTargetDescribe>();
         // Keeps only pages with at least one resource box, in their original order.
-        for (int i = 0; i < desp.Count; i++)
+        for (int i = 0; i < pages.Count; i++)
         {
-            if (desp[i].boxDescribe.Count > 0)
-                page.Add(desp[i]);
+            if (pages[i].boxDescribe.Count > 0)
+                pagesWithBoxes.Add(pages[i]);
         }
         // Each key is paired with the page that its pageIndex entry names, and only a page with
         // boxes gets one. With pageIndex 2, 0 and 1 and pages p0 (1 box), p1 (0 boxes) and p2
         // (2 boxes), p2's key maps to p2 and p0's to p0. A repeated key makes Add throw.
         for (int i = 0; i < ids.Count; i++)
         {
-            ImageTargetDescribe des = desp[int.Parse(Util.myBook.pageIndex[i])];
-            if (page.Contains(des))
+            ImageTargetDescribe des = pages[int.Parse(Util.myBook.pageIndex[i])];
+            if (pagesWithBoxes.Contains(des))
                 Util.PageInfoDic.Add(ids[i], des);
         }
-        Debug.Log("页数       " + page.Count);
+        Debug.Log("页数       " + pagesWithBoxes.Count);
 
         return true;
     }

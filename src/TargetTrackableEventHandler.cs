@@ -46,12 +46,12 @@ public class TargetTrackableEventHandler : MonoBehaviour,
     int recTime = 0;
 
     /// <summary>
-    /// While true, Update adds each frame's duration to f, so f holds the seconds since the target
-    /// was last found.
+    /// While true, Update adds each frame's duration to foundSeconds, so it holds the seconds since
+    /// the target was last found.
     /// </summary>
     bool IsResetRec = false;
 
-    float f = 0;
+    float foundSeconds = 0;
     /// <summary>
     /// True while DownLoad waits to build the overlay, so a second find in that time starts no
     /// second build.
@@ -102,7 +102,7 @@ public class TargetTrackableEventHandler : MonoBehaviour,
     private void Update()
     {
         if (IsResetRec)
-            f += Time.deltaTime;
+            foundSeconds += Time.deltaTime;
     }
     #region OBSERVER_METHODS
     /// <summary>
@@ -116,7 +116,7 @@ public class TargetTrackableEventHandler : MonoBehaviour,
         Util.IsScanning = false;
         Debug.Log("----------------识别到了------------------------");
         stayTime = 0;
-        f = 0;
+        foundSeconds = 0;
         IsResetRec = true;
         System.Random ran = new System.Random();
         // The upper bound of Next is exclusive, so the reported recognition time is 100 to 269.
@@ -203,8 +203,8 @@ public class TargetTrackableEventHandler : MonoBehaviour,
             obj.name = i.ToString();
             GetResBoxTransform(obj.transform, boxList[i]);
             //获取边框容器 将覆盖物放入此容器中
-            Renderer bd = obj.transform.Find("Quad").GetComponent<Renderer>();
-            Debug.Log("bounder x + " + bd.bounds.size.x + "  bounder y + " + bd.bounds.size.y);
+            Renderer quad = obj.transform.Find("Quad").GetComponent<Renderer>();
+            Debug.Log("bounder x + " + quad.bounds.size.x + "  bounder y + " + quad.bounds.size.y);
             //生成UI容器
             GameObject resCanvas = Instantiate(ResMgs.Instance.Load("ResCanvas"));
             resCanvas.GetComponent<Canvas>().worldCamera = Camera.main;
@@ -215,13 +215,13 @@ public class TargetTrackableEventHandler : MonoBehaviour,
             // units times 1000.
             recTf.sizeDelta = Vector3.one * 1000;
             recTf.transform.localScale = Vector3.one / 1000;
-            recTf.transform.SetParent(bd.transform.parent);
+            recTf.transform.SetParent(quad.transform.parent);
             // The canvas lies in its board's plane, whatever the target's pose in the world.
             recTf.transform.localRotation = Quaternion.identity;
-            recTf.transform.position = bd.transform.position;
+            recTf.transform.position = quad.transform.position;
             // Sized from the quad's own axes: a scale of 0.2 by 0.15 gives 200 by 150 canvas units,
             // which at scale 0.001 cover exactly the quad.
-            recTf.sizeDelta = new Vector2(bd.transform.lossyScale.x, bd.transform.lossyScale.y) * 1000;
+            recTf.sizeDelta = new Vector2(quad.transform.lossyScale.x, quad.transform.lossyScale.y) * 1000;
             // The rotation is applied after sizing; the canvas is now a child of the board, so it
             // turns with it.
             obj.transform.localRotation = Quaternion.Euler(90, 0, 0);
@@ -296,9 +296,9 @@ public class TargetTrackableEventHandler : MonoBehaviour,
                 }
                 // VerifyVersionInfo returns the string to load and sets islocal; both go to
                 // GetResouceJsonWWWOrLoacl together with the md5.
-                string stransString = NetMgs.Instance.VerifyVersionInfo(info, out islocal);
+                string loadPath = NetMgs.Instance.VerifyVersionInfo(info, out islocal);
                 Debug.Log("islocal   " + islocal.ToString());
-                StartCoroutine(NetMgs.Instance.GetResouceJsonWWWOrLoacl(stransString, prefab, islocal, info.md5));
+                StartCoroutine(NetMgs.Instance.GetResouceJsonWWWOrLoacl(loadPath, prefab, islocal, info.md5));
                 break;
             case ImageTargetResourceType.Text:
             case ImageTargetResourceType.Link:
@@ -366,7 +366,7 @@ public class TargetTrackableEventHandler : MonoBehaviour,
             Debug.Log("===============识别物体脱卡=================");
             IsResetRec = false;
             // Whole seconds, truncated: 3.8 s reports 3.
-            stayTime = (int)f;
+            stayTime = (int)foundSeconds;
             Debug.Log(stayTime);
             // One ARScanData report per name in TrackResNameList, each carrying the same page
             // number, recognition time and stay time.
