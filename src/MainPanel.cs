@@ -195,13 +195,13 @@ public class MainPanel : PanelBase
         {
             for (int i = 0; i < 5; i++)
             {
-                var item = Instantiate(ResMgs.Instance.Load("PageItem")) as GameObject;
+                var item = Instantiate(ResMgs.Instance.Load("PageItem"));
                 var text = item.transform.GetChild(0).GetComponent<Text>();
                 text.text = Util.myBook.page[int.Parse(Util.myBook.pageIndex[i])].index;
                 item.transform.SetParent(PageListGameobject.transform);
                 Util.IdentityObj(item.transform);
             }
-            var btnitem = Instantiate(ResMgs.Instance.Load("PageItem")) as GameObject;
+            var btnitem = Instantiate(ResMgs.Instance.Load("PageItem"));
             Button btn = btnitem.AddComponent<Button>();
             var btntext = btnitem.transform.GetChild(0).GetComponent<Text>();
             btntext.text = "+";
@@ -214,7 +214,7 @@ public class MainPanel : PanelBase
 
             for (int i = 5; i < count; i++)
             {
-                var item = Instantiate(ResMgs.Instance.Load("PageItem")) as GameObject;
+                var item = Instantiate(ResMgs.Instance.Load("PageItem"));
                 var text = item.transform.GetChild(0).GetComponent<Text>();
                 text.text = Util.myBook.page[int.Parse(Util.myBook.pageIndex[i])].index;
                 item.transform.SetParent(MorePage.transform);
@@ -225,7 +225,7 @@ public class MainPanel : PanelBase
         {
             for (int i = 0; i < count; i++)
             {
-                var item = Instantiate(ResMgs.Instance.Load("PageItem")) as GameObject;
+                var item = Instantiate(ResMgs.Instance.Load("PageItem"));
                 var text = item.transform.GetChild(0).GetComponent<Text>();
                 text.text = Util.myBook.page[int.Parse(Util.myBook.pageIndex[i])].index;
                 item.transform.SetParent(PageListGameobject.transform);

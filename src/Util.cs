@@ -420,9 +420,9 @@ public  static class Util
         // Unload(false) frees the bundle but keeps objects already loaded from it, so the returned
         // asset stays usable.
         AssetBundle ab = AssetBundle.LoadFromMemory(byteArray);
-        UnityEngine.Object allass = ab.LoadAllAssetsAsync<GameObject>().asset;
+        UnityEngine.Object asset = ab.LoadAllAssetsAsync<GameObject>().asset;
         ab.Unload(false);
-        return allass;
+        return asset;
     }
 
     /// <summary>
@@ -434,14 +434,12 @@ public  static class Util
     public static T DeserializeObject<T>(string _json)
     {
         // Newtonsoft's exceptions for null or malformed input are not caught here.
-        T userObj = JsonConvert.DeserializeObject<T>(_json);
-        return userObj;
+        return JsonConvert.DeserializeObject<T>(_json);
     }
 
     public static string SerializeObject(object obj)
     {
-        string _json = JsonConvert.SerializeObject(obj);
-        return _json;
+        return JsonConvert.SerializeObject(obj);
     }
 
     /// <summary>
